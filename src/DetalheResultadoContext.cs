@@ -1,0 +1,5 @@
+// Resultado a mostrar na DetalheResultadoScene
+public static class DetalheResultadoContext
+{
+    public static int SelectedResultadoId = -1;
+}

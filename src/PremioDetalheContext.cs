@@ -1,0 +1,5 @@
+// Prémio a mostrar na DetalhesPremioScene
+public static class PremioDetalheContext
+{
+    public static int SelectedPremioId = -1;
+}

@@ -1,0 +1,134 @@
+// Stands in for Unity's coroutines: StartCoroutine runs to the first yield at once; yield null (next frame),
+// WaitForSeconds (game time), a nested IEnumerator (inline sub-coroutine), a Coroutine (waits for its end) and
+// an AsyncOperation (web requests are finished at once). A coroutine ends with its behaviour's object.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get; internal set; } = true;
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour owner;
+        internal IEnumerator root;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal bool finished;
+        internal int resumeFrame;          // yield null: not before this frame
+        internal double resumeTime;        // WaitForSeconds: not before this game time
+        internal Coroutine waitingFor;     // yield a Coroutine
+        internal AsyncOperation waitingOp; // yield an AsyncOperation
+    }
+
+    internal static class Coroutines
+    {
+        internal static List<Coroutine> running = new List<Coroutine>();
+
+        public static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
+        {
+            var co = new Coroutine { owner = owner, root = routine };
+            co.stack.Push(routine);
+            running.Add(co);
+            Step(co);
+            return co;
+        }
+
+        public static void Stop(Coroutine co)
+        {
+            if (co == null) return;
+            co.finished = true;
+            running.Remove(co);
+        }
+
+        public static void Stop(MonoBehaviour owner, IEnumerator routine)
+        {
+            foreach (Coroutine co in running.ToArray())
+                if (co.owner == (object)owner && co.root == routine) Stop(co);
+        }
+
+        public static void StopAll(MonoBehaviour owner)
+        {
+            foreach (Coroutine co in running.ToArray())
+                if ((object)co.owner == owner) Stop(co);
+        }
+
+        // Once a frame, after Update.
+        public static void RunFrame()
+        {
+            foreach (Coroutine co in running.ToArray())
+            {
+                if (co.finished) continue;
+                if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { Stop(co); continue; }
+                if (Ready(co)) Step(co);
+            }
+        }
+
+        static bool Ready(Coroutine co)
+        {
+            if (co.waitingFor != null) return co.waitingFor.finished;
+            if (co.waitingOp != null) return co.waitingOp.isDone;
+            return Time.frameCount >= co.resumeFrame && UnityHost.timeNow + 1e-6 >= co.resumeTime;
+        }
+
+        static void Step(Coroutine co)
+        {
+            co.waitingFor = null;
+            co.waitingOp = null;
+            co.resumeFrame = 0;
+            co.resumeTime = 0;
+            while (!co.finished)
+            {
+                if (co.stack.Count == 0) { Stop(co); return; }
+                IEnumerator top = co.stack.Peek();
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception e)
+                {
+                    Debug.LogError(e.ToString(), co.owner);
+                    Stop(co);
+                    return;
+                }
+                if (co.finished) return; // stopped from inside
+                if (!more) { co.stack.Pop(); continue; }
+
+                object y = top.Current;
+                switch (y)
+                {
+                    case null:
+                        co.resumeFrame = Time.frameCount + 1;
+                        return;
+                    case WaitForSeconds w:
+                        co.resumeTime = UnityHost.timeNow + w.seconds;
+                        co.resumeFrame = Time.frameCount + 1;
+                        return;
+                    case Coroutine other:
+                        if (other.finished) continue;
+                        co.waitingFor = other;
+                        return;
+                    case AsyncOperation op:
+                        if (op.isDone) continue;
+                        co.waitingOp = op;
+                        return;
+                    case IEnumerator nested:
+                        co.stack.Push(nested);
+                        continue;
+                    default:
+                        co.resumeFrame = Time.frameCount + 1;
+                        return;
+                }
+            }
+        }
+    }
+}

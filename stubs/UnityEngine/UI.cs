@@ -1,0 +1,179 @@
+// Stands in for UnityEngine.UI as plain holders of what they show: Graphic, Image, Selectable, Button, Toggle,
+// ToggleGroup, Slider, ScrollRect, Canvas. Button presses on OnPointerClick when active and interactable;
+// toggles of a group turn the others off.
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Graphic : MonoBehaviour
+    {
+        public Color color = Color.white;
+        public bool raycastTarget = true;
+    }
+
+    public class Image : Graphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+
+        public Sprite sprite;
+        public Type type;
+        public bool preserveAspect;
+        float fill = 1f;
+        public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
+    }
+
+    public struct ColorBlock
+    {
+        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
+        public float colorMultiplier, fadeDuration;
+
+        public static ColorBlock defaultColorBlock => new ColorBlock
+        {
+            normalColor = Color.white,
+            highlightedColor = new Color(0.96f, 0.96f, 0.96f),
+            pressedColor = new Color(0.78f, 0.78f, 0.78f),
+            selectedColor = new Color(0.96f, 0.96f, 0.96f),
+            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
+            colorMultiplier = 1f,
+            fadeDuration = 0.1f
+        };
+    }
+
+    public class Selectable : MonoBehaviour
+    {
+        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+
+        public bool interactable = true;
+        public Transition transition = Transition.ColorTint;
+        public ColorBlock colors = ColorBlock.defaultColorBlock;
+        public Graphic targetGraphic;
+
+        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
+
+        public bool IsInteractable() => interactable;
+
+        // As Unity's Selectable.Reset / Awake: the target graphic is the object's own Graphic when unset.
+        void Awake()
+        {
+            if (targetGraphic == null) targetGraphic = GetComponent<Graphic>();
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (isActiveAndEnabled && IsInteractable()) onClick.Invoke();
+        }
+    }
+
+    public class ToggleGroup : MonoBehaviour
+    {
+        public bool allowSwitchOff;
+        internal readonly List<Toggle> toggles = new List<Toggle>();
+
+        public void SetAllTogglesOff(bool sendCallback = true)
+        {
+            bool old = allowSwitchOff;
+            allowSwitchOff = true;
+            foreach (Toggle t in toggles.ToArray())
+                if (t) t.Set(false, sendCallback);
+            allowSwitchOff = old;
+        }
+
+        internal void NotifyToggleOn(Toggle on, bool sendCallback)
+        {
+            foreach (Toggle t in toggles.ToArray())
+                if (t && t != on) t.Set(false, sendCallback);
+        }
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        ToggleGroup toggleGroup;
+        bool on;
+
+        public ToggleGroup group
+        {
+            get => toggleGroup;
+            set
+            {
+                if (toggleGroup != null) toggleGroup.toggles.RemoveRef(this);
+                toggleGroup = value;
+                if (value != null)
+                {
+                    if (!value.toggles.Contains(this)) value.toggles.Add(this);
+                    if (on) value.NotifyToggleOn(this, true);
+                }
+            }
+        }
+
+        public bool isOn { get => on; set => Set(value, true); }
+
+        internal void Set(bool value, bool sendCallback)
+        {
+            if (on == value) return;
+            // As Unity: in an active group that may not be empty, the last toggle on stays on.
+            if (toggleGroup != null && toggleGroup.isActiveAndEnabled && isActiveAndEnabled)
+            {
+                if (!value && !toggleGroup.allowSwitchOff && !toggleGroup.toggles.Exists(t => t && t != this && t.isOn))
+                    return;
+            }
+            on = value;
+            if (value && toggleGroup != null && toggleGroup.isActiveAndEnabled && isActiveAndEnabled)
+                toggleGroup.NotifyToggleOn(this, sendCallback);
+            if (sendCallback) onValueChanged.Invoke(on);
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (isActiveAndEnabled && IsInteractable()) isOn = !isOn;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        public class SliderEvent : UnityEvent<float> { }
+
+        public SliderEvent onValueChanged = new SliderEvent();
+        public float minValue;
+        public float maxValue = 1f;
+        float current;
+
+        public float value
+        {
+            get => current;
+            set
+            {
+                float v = Mathf.Clamp(value, minValue, maxValue);
+                if (v == current) return;
+                current = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+    }
+
+    public class ScrollRect : MonoBehaviour
+    {
+        public RectTransform content;
+        public RectTransform viewport;
+        public float verticalNormalizedPosition = 1f;
+    }
+}
+
+namespace UnityEngine
+{
+    public class Canvas : Behaviour
+    {
+        public static void ForceUpdateCanvases() { }
+    }
+}
