@@ -54,7 +54,7 @@ public class DetalhesPremioManager : MonoBehaviour
 
         if (api == null)
         {
-            CarregarDosResultados(idPremio);
+            MostrarErro("Erro: PremiosApiService não encontrado.");
             return;
         }
 
@@ -63,35 +63,17 @@ public class DetalhesPremioManager : MonoBehaviour
 
         StartCoroutine(api.GetPremios((ok, lista, msg) =>
         {
-            if (ok && lista != null)
+            if (!ok || lista == null)
             {
-                PremiosRuntimeStore.Set(lista);
-
-                PremioModelDTO p = ProcurarPremio(lista, idPremio);
-                if (p != null)
-                {
-                    MostrarPremio(p);
-                    return;
-                }
+                MostrarErro(string.IsNullOrWhiteSpace(msg) ? "Não foi possível carregar o prémio." : msg);
+                return;
             }
 
-            CarregarDosResultados(idPremio);
-        }));
-    }
+            PremiosRuntimeStore.Set(lista);
 
-    // 3) prémio já terminado (vindo da ResultadosScene2): vem no resumo de resultados
-    private void CarregarDosResultados(int idPremio)
-    {
-        if (ResultadosApiService.Instance == null)
-        {
-            MostrarErro("Prémio não encontrado.");
-            return;
-        }
-
-        StartCoroutine(ResultadosApiService.Instance.GetResultadosPorPremio(idPremio, (ok, resp, msg) =>
-        {
-            if (ok && resp != null && resp.premio != null)
-                MostrarPremio(resp.premio);
+            PremioModelDTO p = ProcurarPremio(lista, idPremio);
+            if (p != null)
+                MostrarPremio(p);
             else
                 MostrarErro("Prémio não encontrado.");
         }));
