@@ -146,7 +146,7 @@ namespace Example
                             what.Add("dropdown " + d.value + " {" + string.Join(", ", d.options.Select(o => o.text)) + "}"); break;
                         case Image i when i.enabled && i.sprite != null:
                             what.Add("imagem " + (string.IsNullOrEmpty(i.sprite.name) ? i.sprite.texture.width + "x" + i.sprite.texture.height : i.sprite.name)); break;
-                        case Renderer r: what.Add(r.enabled ? "render alpha " + F(r.material.color.a) : "render off"); break;
+                        case Renderer r: what.Add(r.enabled ? "render alpha " + F(Alpha(r)) : "render off"); break;
                         case AudioSource a: what.Add("som vol " + F(a.volume) + " tocou " + a.PlayCount); break;
                     }
                 }
@@ -160,6 +160,15 @@ namespace Example
                 sb.Append('\n');
             }
             return sb.ToString().TrimEnd();
+        }
+
+        // A property block's colour wins over the material's, as when Unity draws it.
+        static float Alpha(Renderer r)
+        {
+            var mpb = new MaterialPropertyBlock();
+            r.GetPropertyBlock(mpb);
+            if (!mpb.isEmpty) return mpb.GetColor("_Color").a;
+            return r.sharedMaterial != null ? r.sharedMaterial.color.a : 1f;
         }
 
         static string Hex(Color c) => ((int)(c.r * 255)).ToString("X2") + ((int)(c.g * 255)).ToString("X2") + ((int)(c.b * 255)).ToString("X2");

@@ -88,6 +88,8 @@ namespace UnityEngine
 
         internal static string Key(string name) => name == "_BaseColor" ? "_Color" : name;
 
+        public bool isEmpty => values.Count == 0;
+
         public void SetColor(string name, Color value) => values[Key(name)] = value;
         public void SetColor(int nameID, Color value) => SetColor(Shader.NameOf(nameID), value);
         public void SetFloat(string name, float value) => values[Key(name)] = value;
