@@ -350,7 +350,6 @@ namespace Tests
             Assert.Equal(new[] { 1, 2, 10, 11 }, ids.OrderBy(x => x));
         }
 
-        // Fault: Carregar5PorLocalizacao never uses porLocal (keeps every question of a location).
         // ---- UfoSpawnManager ----
 
         const float Raio = 40f;
