@@ -39,8 +39,15 @@ namespace Example
                 case "wait": UnityHost.Wait(float.Parse(arg, CultureInfo.InvariantCulture)); return "";
                 case "quit": UnityHost.SendApplicationQuit(); Ended = true; return "";
                 case "focus": UnityHost.SendApplicationFocus(arg == "on"); break;
-                case "pause": UnityHost.SendApplicationPause(arg == "on"); break;
-                case "axis": Input.SetAxis(arg, float.Parse(rest, CultureInfo.InvariantCulture)); break;
+                case "pause":   // a paused app runs no frames until it resumes
+                    UnityHost.SendApplicationPause(arg == "on");
+                    if (arg == "on") return "";
+                    break;
+                case "axis":   // the name may hold a space ("Mouse X"): the value is the last word
+                    string eixo = (arg + " " + rest).Trim();
+                    int sp = eixo.LastIndexOf(' ');
+                    Input.SetAxis(eixo.Substring(0, sp), float.Parse(eixo.Substring(sp + 1), CultureInfo.InvariantCulture));
+                    break;
                 case "key": Input.PressKey(Enum.Parse<KeyCode>(arg, true)); break;
                 case "mouse": Input.PressMouse(int.Parse(arg)); break;
                 case "click":

@@ -99,7 +99,7 @@ namespace Tests
         static void AbrirMissoes(string email = "ana@quavitor.test", string password = "ana123")
         {
             Jogo.Entrar(email, password);
-            Jogo.Run("click BtnJogar", "wait 1");
+            Jogo.Run("click BtnJogar", "wait 1.5");
             Assert.Equal("JogarScene", UnityHost.CurrentScene);
         }
 

@@ -1,6 +1,6 @@
 // Stands in for Unity's coroutines: StartCoroutine runs to the first yield at once; yield null (next frame),
 // WaitForSeconds (game time), a nested IEnumerator (inline sub-coroutine), a Coroutine (waits for its end) and
-// an AsyncOperation (web requests are finished at once). A coroutine ends with its behaviour's object.
+// an AsyncOperation (web requests are finished at once; the coroutine resumes next frame). A coroutine ends with its behaviour's object.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -118,8 +118,9 @@ namespace UnityEngine
                         co.waitingFor = other;
                         return;
                     case AsyncOperation op:
-                        if (op.isDone) continue;
-                        co.waitingOp = op;
+                        // as in Unity, even a finished operation resumes its coroutine in a later frame
+                        if (!op.isDone) co.waitingOp = op;
+                        co.resumeFrame = Time.frameCount + 1;
                         return;
                     case IEnumerator nested:
                         co.stack.Push(nested);

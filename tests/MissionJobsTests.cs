@@ -1,0 +1,412 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Example;
+using QuavitorServer;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // Jobs 9-13, 18, 19: the mission in SampleScene, played through the example's scenes and typed commands.
+    public class MissionJobsTests
+    {
+        const int Ana = 1, PremioPago = 2, Treino = 3;
+
+        // ---- helpers: play a mission as a player would ----
+
+        // The text an object shows (between the quotes of its screen line).
+        static string Texto(string caminho)
+        {
+            string l = Jogo.Linha(caminho);
+            int a = l.IndexOf('"'), b = l.LastIndexOf('"');
+            return b > a ? l.Substring(a + 1, b - a - 1) : "";
+        }
+
+        static bool Visivel(string caminho) => Game.Find(caminho) != null;
+
+        // From the main menu: card 2 = the running paid prize ana is registered for, card 3 = free training.
+        static void AbrirMissao(int card)
+        {
+            Jogo.Run("click BtnJogar", "wait 1.5", "click BtnAcao#" + card, "click BtnConfirmar", "wait 1");
+            Assert.Equal("SampleScene", UnityHost.CurrentScene);
+        }
+
+        // Countdown 5..1, GO.
+        static void Descolar() => Jogo.Run("wait 5.5");
+
+        // Holds the stick forward until a UFO is reached and its question opens.
+        static void VoarAtePergunta()
+        {
+            Jogo.Run("axis Vertical 1");
+            for (int i = 0; i < 40 && !Visivel("PopupPergunta/TogglesContainer/Opcao1"); i++)
+                Jogo.Run("wait 0.5");
+            Jogo.Run("wait 0.1");   // the popup clears its toggles a frame after opening
+            Assert.StartsWith("Pergunta ", Texto("PopupPergunta/TxtTitulo"));
+        }
+
+        // The right option of the question on screen, as the backend holds it.
+        static string RespostaCerta()
+        {
+            string pergunta = Texto("TxtPergunta");
+            lock (Jogo.Servidor.State.Lock)
+                return Jogo.Servidor.State.Perguntas.Single(p => p.pergunta == pergunta).resposta_certa;
+        }
+
+        static string CertaDe(int idPergunta)
+        {
+            lock (Jogo.Servidor.State.Lock)
+                return Jogo.Servidor.State.Perguntas.Single(p => p.id_pergunta == idPergunta).resposta_certa;
+        }
+
+        static void Responder(bool certa)
+        {
+            string c = RespostaCerta();
+            string opcao = certa ? c : (c == "1" ? "2" : "1");
+            Jogo.Run("toggle Opcao" + opcao, "click BtnValidar");
+        }
+
+        // Flies to each UFO and answers; returns the number of right answers given.
+        static int JogarAteResumo(Func<int, bool> certa)
+        {
+            int certas = 0;
+            for (int q = 1; q <= 8 && Texto("PopupPergunta/TxtTitulo") != "Missão Incompleta"; q++)
+            {
+                VoarAtePergunta();
+                bool c = certa(q);
+                Responder(c);
+                if (c) certas++;
+            }
+            Jogo.Run("axis Vertical 0");
+            return certas;
+        }
+
+        static Resultado[] Resultados(int idPremio)
+        {
+            lock (Jogo.Servidor.State.Lock)
+                return Jogo.Servidor.State.Resultados.Where(r => r.id_usuario == Ana && r.id_premio == idPremio).ToArray();
+        }
+
+        static SessaoMissao SessaoDe(int idPremio)
+        {
+            lock (Jogo.Servidor.State.Lock)
+                return Jogo.Servidor.State.Sessoes.Last(s => s.id_usuario == Ana && s.id_premio == idPremio);
+        }
+
+        // The backend forgets (or gets back) a mission session, so finalizar_missao.php fails (or works).
+        static void Esquecer(SessaoMissao s) { lock (Jogo.Servidor.State.Lock) Jogo.Servidor.State.Sessoes.Remove(s); }
+        static void Lembrar(SessaoMissao s) { lock (Jogo.Servidor.State.Lock) Jogo.Servidor.State.Sessoes.Add(s); }
+
+        static void AssertRankingComAnaDestacada(string premio)
+        {
+            Assert.Equal("ResultadosScene2", UnityHost.CurrentScene);
+            Assert.Contains("Prémio: " + premio + " |", Texto("TxtInfoPremio"));
+            string linha = Jogo.Ecra().Split('\n').Single(l => l.Contains("ana (id:1)"));
+            Assert.Contains("cor #00FF00", linha);
+        }
+
+        // "Tempo Total: 00:08.20" -> 8.2
+        static float Segundos(string hud)
+        {
+            string[] p = hud.Substring(hud.IndexOf(':') + 2).Split(':');
+            return int.Parse(p[0]) * 60 + float.Parse(p[1], CultureInfo.InvariantCulture);
+        }
+
+        // Angle between the arrow and the way to the UFO over the surface.
+        static float SetaParaUfo()
+        {
+            Vector3 nave = Game.Find("Nave_Homem").transform.position, ufo = Game.Find("UFO").transform.position;
+            return Vector3.Angle(Game.Find("Seta").transform.forward, Vector3.ProjectOnPlane(ufo - nave, nave.normalized));
+        }
+
+        static int Pontos() => int.Parse(Texto("TxtPontos").Substring("Pontos: ".Length));
+
+        // ---- the jobs ----
+
+        [Fact]
+        public void Job09_FlyMission_SummarySubmitsResultAndHighlightsPlayer()
+        {
+            Jogo.Novo();
+            Jogo.Entrar();
+            AbrirMissao(2);
+            Descolar();
+            int certas = JogarAteResumo(q => q % 3 != 2);   // 5 right, 3 wrong
+
+            Assert.Equal(5, certas);
+            Assert.Equal("Missão Concluída", Texto("PopupPergunta/TxtTitulo"));
+            Assert.Equal("Respostas: 5 certas e 3 erradas", Texto("TxtOpcao1"));
+            Assert.Equal("Voltar à Base", Texto("BtnValidar/Text"));
+            int pontos = int.Parse(Texto("TxtOpcao2").Split(':')[1]);
+
+            Jogo.Run("click BtnValidar", "wait 1");
+
+            Resultado r = Assert.Single(Resultados(PremioPago));
+            Assert.Equal(5, r.numero_respostas_certas);
+            Assert.Equal(pontos, r.numero_pontos_total);
+            Assert.Equal(5, Enumerable.Range(0, 8).Count(i => CertaDe(r.id_perguntas[i]) == r.respostas_dadas[i]));   // answer log
+            Assert.Equal("finalizada", SessaoDe(PremioPago).estado);
+            AssertRankingComAnaDestacada("Smartwatch Desportivo");
+        }
+
+        [Fact]
+        public void Job10_PointsReachZero_MissaoIncompletaThenSubmit()
+        {
+            Jogo.Novo();
+            Jogo.Entrar();
+            AbrirMissao(2);
+            Descolar();
+            JogarAteResumo(q => false);
+
+            Assert.Equal("Missão Incompleta", Texto("PopupPergunta/TxtTitulo"));
+            Assert.Equal("Pontos: 0", Texto("TxtPontos"));
+            Assert.StartsWith("Respostas: 0 certas e ", Texto("TxtOpcao1"));
+            Assert.Equal("Nº total de pontos: 0", Texto("TxtOpcao2"));
+
+            Jogo.Run("click BtnValidar", "wait 1");
+
+            Resultado r = Assert.Single(Resultados(PremioPago));
+            Assert.Equal(0, r.numero_respostas_certas);
+            Assert.Equal(0, r.numero_pontos_total);
+            Assert.Equal("ResultadosScene2", UnityHost.CurrentScene);
+        }
+
+        [Fact]
+        public void Job11_PrizeEndsDuringPlay_MissaoTerminadaWithoutResult()
+        {
+            Jogo.Novo();
+            DateTime fim = DateTime.Now.AddSeconds(4);   // real time: MissionEndWatcher reads the clock
+            lock (Jogo.Servidor.State.Lock)
+                Jogo.Servidor.State.Premios.Single(p => p.id_premio == PremioPago).Fim = fim;
+            Jogo.Entrar();
+            AbrirMissao(2);
+            Descolar();
+            VoarAtePergunta();
+            Assert.NotEqual("Missão Terminada", Texto("PopupPergunta/TxtTitulo"));
+
+            while (DateTime.Now < fim.AddMilliseconds(200)) Thread.Sleep(100);
+            Jogo.Run("wait 0.1");
+
+            Assert.Equal("Missão Terminada", Texto("PopupPergunta/TxtTitulo"));
+            Assert.Equal("Voltar", Texto("BtnValidar/Text"));
+            Jogo.Run("click BtnValidar", "wait 1");
+            Assert.Equal("ResultadosScene2", UnityHost.CurrentScene);
+            Assert.Empty(Resultados(PremioPago));
+        }
+
+        [Fact]
+        public void Job12_LeavingTheApp_ChargesTimeAwayAndCancelsSession()
+        {
+            // Away in the background: the time away is charged when the app comes back.
+            Jogo.Novo();
+            Jogo.Entrar();
+            AbrirMissao(2);
+            Descolar();
+            Jogo.Run("wait 2");
+            float t0 = Segundos(Texto("TxtTempoTotal"));
+            int p0 = Pontos();
+
+            Jogo.Run("pause on");
+            Thread.Sleep(2000);
+            Jogo.Run("pause off");
+
+            // 0.2 s of frames ran, but the 2 s away count too (1000 points a second).
+            Assert.True(Segundos(Texto("TxtTempoTotal")) - t0 >= 2.1f, Texto("TxtTempoTotal"));
+            Assert.True(p0 - Pontos() >= 2100, Texto("TxtPontos"));
+
+            // Pause, focus loss or quit cancel the session on the backend.
+            foreach (var (comando, motivo) in new[] { ("pause on", "ao colocar a app em background"), ("focus off", "ao perder foco da app"), ("quit", "ao fechar a app") })
+            {
+                Jogo.Novo();
+                Jogo.Entrar();
+                AbrirMissao(3);
+                Descolar();
+                Jogo.Run(comando);
+                Assert.Equal("cancelada", SessaoDe(Treino).estado);
+                Assert.Equal("Missão abandonada " + motivo + ".", SessaoDe(Treino).motivo);
+            }
+        }
+
+        [Fact]
+        public void Job13_FailedSubmitIsKeptAndResent()
+        {
+            // Submit fails (the backend lost the session): the result is kept, Voltar logs out.
+            Jogo.Novo();
+            Jogo.Entrar();
+            AbrirMissao(2);
+            Descolar();
+            int certas = JogarAteResumo(q => q != 4);
+            SessaoMissao sessao = SessaoDe(PremioPago);
+            Esquecer(sessao);
+            Jogo.Run("click BtnValidar", "wait 0.5");
+
+            Assert.Equal("Resultado Pendente", Texto("PopupPergunta/TxtTitulo"));
+            Assert.Contains("\"existeResultadoPendente\":true", PlayerPrefs.GetString("mission_pending_data", ""));
+            Assert.Empty(Resultados(PremioPago));
+            Assert.Equal("Voltar", Texto("BtnValidar/Text"));
+            Jogo.Run("click BtnValidar", "wait 0.5");
+            Assert.Equal("LoginScene", UnityHost.CurrentScene);
+            Assert.False(PlayerPrefs.HasKey("auth_token"));
+
+            // Another player is refused while it is kept.
+            Jogo.Entrar("rui@quavitor.test", "rui123");
+            Assert.Equal("LoginScene", UnityHost.CurrentScene);
+            Assert.Equal("Enquanto existir o registo de uma missão pendente, não conseguirá fazer login.", Texto("TxtMensagem"));
+
+            // The same player's next login resends it.
+            Lembrar(sessao);
+            Jogo.Entrar();
+            Assert.Equal(certas, Assert.Single(Resultados(PremioPago)).numero_respostas_certas);
+            Assert.False(PlayerPrefs.HasKey("mission_pending_data"));
+            AssertRankingComAnaDestacada("Smartwatch Desportivo");
+
+            // A kept result shows when SampleScene starts, and "Validar" resends it.
+            Jogo.Novo();
+            Jogo.Entrar();
+            AbrirMissao(3);
+            Descolar();
+            certas = JogarAteResumo(q => q <= 6);
+            sessao = SessaoDe(Treino);
+            Esquecer(sessao);
+            Jogo.Run("click BtnValidar", "wait 0.5", "click BtnValidar", "wait 0.5");
+            Jogo.Entrar();                                    // resend fails again: login goes on, result kept
+            Assert.Contains("resultado pendente continua guardado", Texto("TxtMensagem"));
+            AbrirMissao(3);
+
+            Assert.Equal("Resultado Pendente", Texto("PopupPergunta/TxtTitulo"));
+            Assert.Equal("Respostas certas: " + certas, Texto("TxtOpcao1"));
+            Assert.Equal("Validar", Texto("BtnValidar/Text"));
+            Lembrar(sessao);
+            Jogo.Run("click BtnValidar", "wait 0.5");
+            Assert.Equal(certas, Assert.Single(Resultados(Treino)).numero_respostas_certas);
+            AssertRankingComAnaDestacada("Treino Diário");
+        }
+
+        [Fact]
+        public void Job18_FlightAids()
+        {
+            Jogo.Novo();
+            Jogo.Entrar();
+            AbrirMissao(2);
+            Assert.Contains("render alpha 0", Jogo.Linha("SetaCorpo"));       // ArrowFadeGate: hidden in the countdown
+            Assert.False(Visivel("BlipUfo"));
+            Quaternion nuvens0 = Game.Find("Nuvens").transform.rotation, sol0 = Game.Find("Sol").transform.rotation;
+            Vector3 africa0 = Game.Find("SpawnAnchors/Africa").transform.position, tempestade0 = Game.Find("Tempestade2").transform.position;
+            Descolar();
+
+            Assert.Contains("render alpha 1", Jogo.Linha("SetaCorpo"));       // shown after GO
+            Assert.True(Visivel("BlipUfo"));
+            Assert.Contains("som vol 0.2 ", Jogo.Linha("BipProximidade"));     // far: slow, soft
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+            Jogo.Run("key Escape");
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);              // MouseCapture: Escape frees
+            Jogo.Run("mouse 1");
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);            // right click captures
+
+            Transform nave = Game.Find("Nave_Homem").transform;
+            Vector2 blip0 = ((RectTransform)Game.Find("BlipNave").transform).anchoredPosition;
+            VoarAtePergunta();
+
+            Assert.NotEqual(blip0, ((RectTransform)Game.Find("BlipNave").transform).anchoredPosition);   // MiniRadarWorldMap
+            Assert.True(Vector3.Distance(Game.Find("Main Camera").transform.position, nave.position) < 25f);  // camera follows
+            Assert.True(Vector3.Distance(nave.position, Vector3.zero) > 45f);
+            string bip = Jogo.Linha("BipProximidade");                           // near: loud, many beeps
+            Assert.True(float.Parse(bip.Split("vol ")[1].Split(' ')[0], CultureInfo.InvariantCulture) > 0.6f, bip);
+            Assert.True(int.Parse(bip.Split("tocou ")[1].Split(' ')[0]) > 6, bip);
+
+            Assert.True(Quaternion.Angle(nuvens0, Game.Find("Nuvens").transform.rotation) > 1f);     // CloudRotation
+            Assert.True(Quaternion.Angle(sol0, Game.Find("Sol").transform.rotation) > 1f);           // SunOrbit
+            Assert.True(Vector3.Distance(africa0, Game.Find("SpawnAnchors/Africa").transform.position) > 1f);   // PlanetRotation
+            Assert.True(Vector3.Distance(tempestade0, Game.Find("Tempestade2").transform.position) > 1f);       // storms orbit
+
+            // A storm moved onto the ship's path halves its speed while the ship is inside it.
+            Jogo.Run("toggle Opcao" + RespostaCerta(), "click BtnValidar", "axis Vertical 0", "wait 0.1");
+            Vector3 frente = nave.forward, centro = nave.position + frente * 12f;
+            Game.Find("Tempestade1").transform.position = centro.normalized * 46f;
+            Jogo.Run("axis Vertical 1");
+            float minPasso = float.MaxValue, maxPasso = 0f;
+            for (int i = 0; i < 30; i++)
+            {
+                Vector3 antes = nave.position;
+                UnityHost.Frame();
+                float passo = Vector3.Distance(antes, nave.position);
+                minPasso = Mathf.Min(minPasso, passo);
+                maxPasso = Mathf.Max(maxPasso, passo);
+            }
+            Assert.True(maxPasso > 1.05f && minPasso < 0.65f, minPasso + " / " + maxPasso);
+
+            // ArrowToUfo3D keeps pointing at the UFO (along the surface) while the ship turns.
+            Jogo.Run("axis Vertical 0");
+            Assert.True(SetaParaUfo() < 5f);
+            Vector3 frenteAntes = nave.forward;
+            Input.SetAxis("Mouse X", 1f);   // typed "axis Mouse X 1" fails in example/Game.cs (see report)
+            Jogo.Run("wait 0.8");
+            Input.SetAxis("Mouse X", 0f);
+            Jogo.Run("wait 0.1");
+            Assert.True(Vector3.Angle(frenteAntes, nave.forward) > 45f);
+            Assert.True(SetaParaUfo() < 5f);
+        }
+
+        [Fact]
+        public void Job19_ComponentsNoSceneNeeds()
+        {
+            UnityHost.Reset();
+
+            // NaveController: flat flight at a fixed height.
+            var nave = new GameObject("Nave");
+            nave.AddComponent<Rigidbody>();
+            nave.transform.position = new Vector3(0, 10, 0);
+            nave.AddComponent<NaveController>();
+            Input.SetAxis("Vertical", 1f);
+            UnityHost.Wait(1f);
+            Assert.Equal(3f, nave.transform.position.y, 3);
+            Assert.InRange(nave.transform.position.z, 20f, 30f);
+            nave.transform.position += Vector3.up * 4f;   // knocked up: back to its height
+            UnityHost.Wait(0.1f);
+            Input.SetAxis("Vertical", 0f);
+            Assert.Equal(3f, nave.transform.position.y, 3);
+
+            // CameraFollowSphere: behind and above the target, looking at it.
+            var cam = new GameObject("Cam");
+            cam.AddComponent<CameraFollowSphere>().alvo = nave.transform;
+            UnityHost.Wait(3f);
+            Vector3 esperado = nave.transform.position + new Vector3(0, 8, -18);
+            Assert.True(Vector3.Distance(cam.transform.position, esperado) < 0.5f);
+            Assert.True(Vector3.Angle(cam.transform.forward, nave.transform.position - cam.transform.position) < 1f);
+
+            // ArrowToTarget: yaw towards the target.
+            var alvo = new GameObject("Alvo");
+            alvo.transform.position = nave.transform.position + new Vector3(10, 5, 0);
+            var seta = new GameObject("Seta").AddComponent<ArrowToTarget>();
+            seta.nave = nave.transform;
+            seta.alvo = alvo.transform;
+            UnityHost.Wait(0.1f);
+            Assert.Equal(90f, seta.transform.eulerAngles.y, 1);
+
+            // NaveTempestadeVelocidade: any storm applies the multiplier.
+            var vel = new GameObject("Tempestades").AddComponent<NaveTempestadeVelocidade>();
+            vel.EntrarZonaTempestade();
+            vel.EntrarZonaTempestade();
+            vel.SairZonaTempestade();
+            Assert.Equal(0.25f, vel.MultiplicadorAtual);
+            vel.SairZonaTempestade();
+            Assert.Equal(1f, vel.MultiplicadorAtual);
+
+            // ArrowDebugProbe: reports the arrow's renderers on start.
+            var saida = new StringWriter();
+            TextWriter antes = Console.Out;
+            Console.SetOut(saida);
+            Debug.Quiet = false;
+            try
+            {
+                var probe = new GameObject("SetaDebug");
+                new GameObject("Corpo").AddComponent<MeshRenderer>().transform.SetParent(probe.transform);
+                probe.AddComponent<ArrowDebugProbe>();
+                UnityHost.Wait(0.1f);
+            }
+            finally { Debug.Quiet = true; Console.SetOut(antes); }
+            Assert.Contains("Renderers encontrados: 1", saida.ToString());
+        }
+    }
+}
