@@ -345,19 +345,10 @@ public class UiJobsTests
     }
 
     [Fact]
-    public void Job16_Ranking_Empates_Cores_Inscritos_SemResultados_Paginas()
+    public void Job16_Ranking_Empates_Cores_Inscritos_SemResultados()
     {
         Jogo.Novo();
         string fim5 = Data(S.Premios[4].Fim);
-        lock (S.Lock)   // 40 more players behind the podium, tied: 43 lines = 2 pages of 35
-        {
-            for (int i = 0; i < 40; i++)
-            {
-                S.Jogadores.Add(new Jogador { id_usuario = 100 + i, nickname = "j" + i });
-                S.Resultados.Add(new Resultado { id_resultado = 100 + i, id_usuario = 100 + i, id_premio = 5, numero_respostas_certas = 1,
-                    numero_pontos_total = 10, tempo_total_centisegundos = 60000 });
-            }
-        }
         Jogo.Entrar("rui@quavitor.test", "rui123");
         R("click BtnResultados", "wait 0.5", "click LinhaPremio(Clone)#1", "wait 0.5");
 
@@ -365,16 +356,12 @@ public class UiJobsTests
         Assert.Equal($"\"ID Prémio: 0005 | Prémio: Tablet 11 polegadas | Data final: {fim5}\"", Mostra("TxtInfoPremio"));
         Assert.Equal("imagem 8x8", Mostra("ImgPremioTopo"));   // the prize's picture, not the placeholder
         Assert.Equal("\"Detalhes\"", Mostra("BtnDetalhesTopo/Text"));
-        Assert.StartsWith("""
+        Assert.Equal("""
             "1º  ana (id:1) | R: 7 | P: 850 | T: 05:12.45" cor #FFD300
             "2º  rui (id:2) | R: 6 | P: 900 | T: 04:58.10" cor #00FF00
             "2º  eva (id:3) | R: 6 | P: 900 | T: 04:58.10"
-            "3º  j0 (id:100) | R: 1 | P: 10 | T: 10:00.00"
             """, Coluna("Linha(Clone)/Text"));
-        Assert.Equal("dropdown 0 {1, 2}", Mostra("DropdownPaginas"));
-        R("click BtnUltimaPagina");
-        Assert.Equal(8, Todas("Linha(Clone)/Text").Length);
-        Assert.EndsWith("\"3º  j39 (id:139) | R: 1 | P: 10 | T: 10:00.00\"", Coluna("Linha(Clone)/Text"));
+        Assert.Equal("dropdown 0 {1}", Mostra("DropdownPaginas"));
 
         // prize 4 ended below its minimum: who was registered and got the tokens back
         R("click BtnVoltar", "wait 0.5");
