@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
 
         /// <summary>Stand-in addition: how many times Play or PlayOneShot ran.</summary>

@@ -1,4 +1,4 @@
-// Stands in for Unity's Input (GetAxis, GetKeyDown/GetKey, GetMouseButtonDown/GetMouseButton), KeyCode and Cursor.
+// Stands in for Unity's Input (GetAxis, GetKeyDown, GetMouseButtonDown), KeyCode and Cursor.
 // Stand-in additions for the host: SetAxis (held value), PressKey / PressMouse (down for the next frame only).
 using System.Collections.Generic;
 
@@ -24,9 +24,7 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
-        public static bool GetKey(KeyCode key) => keysDown.Contains(key);
         public static bool GetMouseButtonDown(int button) => mouseDown.Contains(button);
-        public static bool GetMouseButton(int button) => mouseDown.Contains(button);
 
         // ---- stand-in additions ----
 

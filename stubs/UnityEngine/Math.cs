@@ -268,12 +268,6 @@ namespace UnityEngine
             return d > 0.999999f ? 0f : (float)(Math.Acos(d) * 2.0 * Mathf.Rad2Deg);
         }
 
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle < 1e-6f) return to;
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-        }
     }
 
     public static class Mathf
@@ -288,7 +282,6 @@ namespace UnityEngine
         public static float Cos(float v) => (float)Math.Cos(v);
         public static float Acos(float v) => (float)Math.Acos(v);
         public static float Asin(float v) => (float)Math.Asin(v);
-        public static float Atan(float v) => (float)Math.Atan(v);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Floor(float v) => (float)Math.Floor(v);
         public static int FloorToInt(float v) => (int)Math.Floor(v);
@@ -327,7 +320,6 @@ namespace UnityEngine
             }
         }
 
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
     }
 
     public struct Color

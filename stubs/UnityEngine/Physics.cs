@@ -30,7 +30,6 @@ namespace UnityEngine
         public Vector3 linearVelocity;
         public Vector3 angularVelocity;   // radians per second
 
-        public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }

@@ -68,11 +68,6 @@ namespace UnityEngine
 
         public static Shader Find(string name) => new Shader { name = name };
 
-        public static int PropertyToID(string name)
-        {
-            if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
-            return id;
-        }
 
         internal static string NameOf(int id)
         {
@@ -91,11 +86,7 @@ namespace UnityEngine
         public bool isEmpty => values.Count == 0;
 
         public void SetColor(string name, Color value) => values[Key(name)] = value;
-        public void SetColor(int nameID, Color value) => SetColor(Shader.NameOf(nameID), value);
-        public void SetFloat(string name, float value) => values[Key(name)] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
         public Color GetColor(string name) => values.TryGetValue(Key(name), out object v) && v is Color c ? c : new Color(0, 0, 0, 0);
-        public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
     }
 
     public class Material : Object
@@ -115,13 +106,8 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         public bool HasProperty(string name) => props.values.ContainsKey(MaterialPropertyBlock.Key(name));
-        public bool HasProperty(int nameID) => HasProperty(Shader.NameOf(nameID));
         public void SetColor(string name, Color value) => props.SetColor(name, value);
-        public void SetColor(int nameID, Color value) => props.SetColor(nameID, value);
         public Color GetColor(string name) => props.GetColor(name);
-        public Color GetColor(int nameID) => props.GetColor(nameID);
-        public void SetFloat(string name, float value) => props.SetFloat(name, value);
-        public void SetFloat(int nameID, float value) => props.SetFloat(nameID, value);
     }
 
     public class Renderer : Component
@@ -161,7 +147,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
         public int cullingMask = -1;
 
         // The enabled camera on an active object tagged "MainCamera".

@@ -7,15 +7,10 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    [System.Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
 
     public class TMP_Text : Graphic
     {
         public string text = "";
-        public float fontSize = 36f;
-        public FontStyles fontStyle;
-        public bool richText = true;
 
         public float alpha
         {
@@ -30,14 +25,10 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
 
         public class OnChangeEvent : UnityEvent<string> { }
-        public class SubmitEvent : UnityEvent<string> { }
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
-        public ContentType contentType;
         public TMP_Text textComponent;
         string current = "";
 

@@ -10,7 +10,6 @@ namespace UnityEngine.UI
     public class Graphic : MonoBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
     }
 
     public class Image : Graphic
@@ -20,8 +19,6 @@ namespace UnityEngine.UI
         public Sprite sprite;
         public Type type;
         public bool preserveAspect;
-        float fill = 1f;
-        public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
     }
 
     public struct ColorBlock
