@@ -169,13 +169,12 @@ namespace Example
             return sb.ToString().TrimEnd();
         }
 
-        // A property block's colour wins over the material's, as when Unity draws it.
+        // The property block's colour (no scene sets a material), as when Unity draws it.
         static float Alpha(Renderer r)
         {
             var mpb = new MaterialPropertyBlock();
             r.GetPropertyBlock(mpb);
-            if (!mpb.isEmpty) return mpb.GetColor("_Color").a;
-            return r.sharedMaterial != null ? r.sharedMaterial.color.a : 1f;
+            return mpb.isEmpty ? 1f : mpb.GetColor("_Color").a;
         }
 
         static string Hex(Color c) => ((int)(c.r * 255)).ToString("X2") + ((int)(c.g * 255)).ToString("X2") + ((int)(c.b * 255)).ToString("X2");

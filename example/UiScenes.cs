@@ -121,7 +121,6 @@ namespace Example
             var popup = Ui("ImageViewerPopup", canvas);
             var viewer = popup.AddComponent<ImageViewerPopup>();
             viewer.imagem = Image("ImgViewer", popup.transform);
-            viewer.imagem.gameObject.AddComponent<PinchZoomUI>();
             viewer.txtLoading = Text("TxtLoading", popup.transform);
             viewer.btnAnterior = Btn("BtnAnterior", popup.transform, "<");
             viewer.btnSeguinte = Btn("BtnSeguinte", popup.transform, ">");
@@ -143,7 +142,6 @@ namespace Example
             var t = go.transform;
             var c = go.AddComponent<MissionCardUI>();
             c.imgPremio = Image("ImgPremio", t, BlankSprite("premio"));
-            c.imgPremio.gameObject.AddComponent<Button>();
             c.placeholderImagem = c.imgPremio.sprite;
             c.txtNomePremio = Text("TxtNomePremio", t);
             c.txtCusto = Text("TxtCusto", t);
@@ -237,7 +235,6 @@ namespace Example
             m.txtNome = Text("TxtNome", canvas);
             m.txtDescricao = Text("TxtDescricao", canvas);
             m.imgPrincipal = Image("ImgPrincipal", canvas, BlankSprite("premio"));
-            m.imgPrincipal.gameObject.AddComponent<PinchZoomUI>();
             m.thumbsContent = Ui("Thumbs", canvas).transform;
             m.btnVoltar = Btn("BtnVoltar", canvas, "Voltar");
 
@@ -246,7 +243,6 @@ namespace Example
             m.thumbPrefab = UnityHost.MakePrefab(thumb.gameObject);
 
             m.premiosApiService = PremiosService();
-            ResultadosService();
         }
 
         // Scenes whose scripts are not in this project: a title and a back button.
