@@ -63,7 +63,7 @@ namespace Example
             }
 
             UnityHost.Wait(0.1f);
-            return "";
+            return Application.QuitRequested ? Run("quit") : "";   // SceneLoader.QuitGame ends the program as `quit` does
         }
 
         static string Act(string cmd, GameObject go, string value)
@@ -160,13 +160,21 @@ namespace Example
                 if (!(go.transform is RectTransform))
                 {
                     var p = go.transform.position;
-                    what.Add("pos (" + F(p.x) + ", " + F(p.y) + ", " + F(p.z) + ")");
+                    what.Add("pos " + V(p.x, p.y, p.z));
+                    var f = go.transform.forward;
+                    if (Quaternion.Angle(go.transform.rotation, Quaternion.identity) > 0.01f) what.Add("frente " + V(f.x, f.y, f.z));
+                }
+                else if (go.GetComponent<Image>() != null && !((RectTransform)go.transform).anchoredPosition.Equals(Vector2.zero))
+                {
+                    var a = ((RectTransform)go.transform).anchoredPosition;
+                    what.Add("ui " + V(a.x, a.y));
                 }
                 sb.Append(path);
                 if (what.Count > 0) sb.Append("  ").Append(string.Join(" | ", what));
                 sb.Append('\n');
             }
-            return sb.ToString().TrimEnd();
+            sb.Append("(cursor)  ").Append(Cursor.lockState == CursorLockMode.Locked ? "preso" : "livre");
+            return sb.ToString();
         }
 
         // The property block's colour (no scene sets a material), as when Unity draws it.
@@ -178,6 +186,8 @@ namespace Example
         }
 
         static string Hex(Color c) => ((int)(c.r * 255)).ToString("X2") + ((int)(c.g * 255)).ToString("X2") + ((int)(c.b * 255)).ToString("X2");
+
+        static string V(params float[] c) => "(" + string.Join(", ", c.Select(F)) + ")";
 
         static string F(float v) => v.ToString("0.##", CultureInfo.InvariantCulture);
     }

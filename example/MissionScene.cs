@@ -7,10 +7,10 @@ using static Example.SceneKit;
 namespace Example
 {
     // SampleScene: the mission (planet, ship, UFO, HUD, question popup, flight aids, API services).
-    // World size: planet radius 40, ship altitude 6 (orbit radius 46), speed 23 u/s. UfoSpawnManager keeps the UFO at
-    // least min(350, 0.95*PI*R) along the surface from the ship, which on this planet means within 9 degrees of the
-    // ship's antipode. The ship starts on the equator heading east, so holding `axis Vertical 1` flies the equator and
-    // passes within the 8-unit trigger of every UFO in about 6 s of game time.
+    // World size: planet radius 40, ship altitude 6 (orbit radius 46), speed 23 u/s. UfoSpawnManager puts the UFO
+    // within 25 degrees of a location anchor and at least minDistSuperficie (40, about 57 degrees) along the surface
+    // from the ship; its 350 default would exceed 0.95*PI*R here and force the UFO to the ship's antipode.
+    // The ship starts on the equator heading east; the arrow (Seta) points to the UFO.
     public static class MissionScene
     {
         const float RaioPlaneta = 40f, AlturaNave = 6f;
@@ -134,7 +134,7 @@ namespace Example
             var spawn = gm.AddComponent<UfoSpawnManager>();
             spawn.planetaCentro = planeta.transform; spawn.planetaCollider = planetaCol;
             spawn.nave = nave.transform; spawn.ufo = ufo.transform; spawn.spawnAnchorsParent = ancoras.transform;
-            spawn.naveController = naveCtrl;
+            spawn.naveController = naveCtrl; spawn.minDistSuperficie = 40f;
             var countdown = gm.AddComponent<MissionCountdownStart>();
             var countdownAudio = gm.AddComponent<AudioSource>();
             var endWatcher = gm.AddComponent<MissionEndWatcher>();

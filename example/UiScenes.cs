@@ -23,7 +23,8 @@ namespace Example
             UnityHost.RegisterScene("RegistarScene", () => Placeholder("Registar", l => l.GoToLogin));
             UnityHost.RegisterScene("ForgotPasswordScene", () => Placeholder("Recuperar password", l => l.GoToLogin));
             UnityHost.RegisterScene("ComprarTokensScene", () => Placeholder("Comprar tokens", l => l.GoToMainMenu));
-            UnityHost.RegisterScene("DetalheResultadoScene", () => Placeholder("Detalhe do resultado", l => l.GoToMainMenu));
+            UnityHost.RegisterScene("DetalheResultadoScene", () => Placeholder("Detalhe do resultado",
+                l => Obj("ResultadosManager").AddComponent<ResultadosManager>().VoltarAoMenu));
         }
 
         // Canvas + EventSystem, as every UI scene has them.

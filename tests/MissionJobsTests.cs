@@ -37,14 +37,28 @@ namespace Tests
         // Countdown 5..1, GO.
         static void Descolar() => Jogo.Run("wait 5.5");
 
-        // Holds the stick forward until a UFO is reached and its question opens.
-        static void VoarAtePergunta()
+        // Flies to the UFO as a player would, turning towards it (Mouse X) with the stick forward, until its question
+        // opens. True if the UFO appeared within 30 degrees of its location's anchor and the question is about it.
+        static bool VoarAtePergunta()
         {
+            string local = Game.Find("GameManager").GetComponent<UfoSpawnManager>().LocalizacaoAtual;
+            bool junto = Vector3.Angle(Game.Find("UFO").transform.position, Game.Find("SpawnAnchors/" + local).transform.position) < 30f;
             Jogo.Run("axis Vertical 1");
-            for (int i = 0; i < 40 && !Visivel("PopupPergunta/TogglesContainer/Opcao1"); i++)
-                Jogo.Run("wait 0.5");
-            Jogo.Run("wait 0.1");   // the popup clears its toggles a frame after opening
+            for (int i = 0; i < 150 && !Visivel("PopupPergunta/TogglesContainer/Opcao1"); i++)
+                Jogo.Run("axis Mouse X " + (ViragemParaUfo() / 11.1f).ToString(CultureInfo.InvariantCulture));
+            Jogo.Run("axis Mouse X 0");   // the popup clears its toggles a frame after opening
             Assert.StartsWith("Pergunta ", Texto("PopupPergunta/TxtTitulo"));
+            string pergunta = Texto("TxtPergunta");
+            lock (Jogo.Servidor.State.Lock)
+                return junto && LocalizacaoMapper.NormalizarLocalizacaoBD(Jogo.Servidor.State.Perguntas.Single(p => p.pergunta == pergunta).localizacao) == local;
+        }
+
+        // Degrees to turn (clockwise seen from above) from the ship's nose to the UFO along the surface.
+        static float ViragemParaUfo()
+        {
+            Transform nave = Game.Find("Nave_Homem").transform;
+            Vector3 paraUfo = Vector3.ProjectOnPlane(Game.Find("UFO").transform.position - nave.position, nave.position.normalized);
+            return Vector3.Angle(nave.forward, paraUfo) * Math.Sign(Vector3.Dot(Vector3.Cross(nave.forward, paraUfo), nave.position));
         }
 
         // The right option of the question on screen, as the backend holds it.
@@ -68,13 +82,15 @@ namespace Tests
             Jogo.Run("toggle Opcao" + opcao, "click BtnValidar");
         }
 
-        // Flies to each UFO and answers; returns the number of right answers given.
-        static int JogarAteResumo(Func<int, bool> certa)
+        // Flies to each UFO and answers; returns the number of right answers given, and in junto the number of
+        // questions about the anchor their UFO appeared by.
+        static int JogarAteResumo(Func<int, bool> certa, out int junto)
         {
             int certas = 0;
+            junto = 0;
             for (int q = 1; q <= 8 && Texto("PopupPergunta/TxtTitulo") != "Missão Incompleta"; q++)
             {
-                VoarAtePergunta();
+                if (VoarAtePergunta()) junto++;
                 bool c = certa(q);
                 Responder(c);
                 if (c) certas++;
@@ -121,6 +137,8 @@ namespace Tests
             return Vector3.Angle(Game.Find("Seta").transform.forward, Vector3.ProjectOnPlane(ufo - nave, nave.normalized));
         }
 
+        static float Volume(string linha) => float.Parse(linha.Split("vol ")[1].Split(' ')[0], CultureInfo.InvariantCulture);
+
         static int Pontos() => int.Parse(Texto("TxtPontos").Substring("Pontos: ".Length));
 
         // ---- the jobs ----
@@ -132,9 +150,11 @@ namespace Tests
             Jogo.Entrar();
             AbrirMissao(2);
             Descolar();
-            int certas = JogarAteResumo(q => q % 3 != 2);   // 5 right, 3 wrong
+            int certas = JogarAteResumo(q => q % 3 != 2, out int junto);   // 5 right, 3 wrong
 
             Assert.Equal(5, certas);
+            // the UFO appears by the location asked, unless that anchor is too near the ship (seen: 5 to 8 of 8; 0 or 1 at the antipode)
+            Assert.True(junto >= 3, junto + " de 8");
             Assert.Equal("Missão Concluída", Texto("PopupPergunta/TxtTitulo"));
             Assert.Equal("Respostas: 5 certas e 3 erradas", Texto("TxtOpcao1"));
             Assert.Equal("Voltar à Base", Texto("BtnValidar/Text"));
@@ -157,7 +177,7 @@ namespace Tests
             Jogo.Entrar();
             AbrirMissao(2);
             Descolar();
-            JogarAteResumo(q => false);
+            JogarAteResumo(q => false, out _);
 
             Assert.Equal("Missão Incompleta", Texto("PopupPergunta/TxtTitulo"));
             Assert.Equal("Pontos: 0", Texto("TxtPontos"));
@@ -236,7 +256,7 @@ namespace Tests
             Jogo.Entrar();
             AbrirMissao(2);
             Descolar();
-            int certas = JogarAteResumo(q => q != 4);
+            int certas = JogarAteResumo(q => q != 4, out _);
             SessaoMissao sessao = SessaoDe(PremioPago);
             Esquecer(sessao);
             Jogo.Run("click BtnValidar", "wait 0.5");
@@ -266,7 +286,7 @@ namespace Tests
             Jogo.Entrar();
             AbrirMissao(3);
             Descolar();
-            certas = JogarAteResumo(q => q <= 6);
+            certas = JogarAteResumo(q => q <= 6, out _);
             sessao = SessaoDe(Treino);
             Esquecer(sessao);
             Jogo.Run("click BtnValidar", "wait 0.5", "click BtnValidar", "wait 0.5");
@@ -291,34 +311,32 @@ namespace Tests
             AbrirMissao(2);
             Assert.Contains("render alpha 0", Jogo.Linha("SetaCorpo"));       // ArrowFadeGate: hidden in the countdown
             Assert.False(Visivel("BlipUfo"));
-            Quaternion nuvens0 = Game.Find("Nuvens").transform.rotation, sol0 = Game.Find("Sol").transform.rotation;
-            Vector3 africa0 = Game.Find("SpawnAnchors/Africa").transform.position, tempestade0 = Game.Find("Tempestade2").transform.position;
+            string[] mundo = { "Nuvens", "Sol", "SpawnAnchors/Africa", "Tempestade2" };   // CloudRotation, SunOrbit, PlanetRotation, storms
+            string[] mundo0 = mundo.Select(Jogo.Linha).ToArray();
             Descolar();
 
             Assert.Contains("render alpha 1", Jogo.Linha("SetaCorpo"));       // shown after GO
             Assert.True(Visivel("BlipUfo"));
-            Assert.Contains("som vol 0.2 ", Jogo.Linha("BipProximidade"));     // far: slow, soft
-            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+            string bipLonge = Jogo.Linha("BipProximidade");                      // far: soft
+            Assert.EndsWith("(cursor)  preso", Jogo.Ecra());
             Jogo.Run("key Escape");
-            Assert.Equal(CursorLockMode.None, Cursor.lockState);              // MouseCapture: Escape frees
+            Assert.EndsWith("(cursor)  livre", Jogo.Ecra());                    // MouseCapture: Escape frees
             Jogo.Run("mouse 1");
-            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);            // right click captures
+            Assert.EndsWith("(cursor)  preso", Jogo.Ecra());                    // right click captures
 
             Transform nave = Game.Find("Nave_Homem").transform;
-            Vector2 blip0 = ((RectTransform)Game.Find("BlipNave").transform).anchoredPosition;
+            string blip0 = Jogo.Linha("BlipNave");
             VoarAtePergunta();
 
-            Assert.NotEqual(blip0, ((RectTransform)Game.Find("BlipNave").transform).anchoredPosition);   // MiniRadarWorldMap
+            Assert.NotEqual(blip0, Jogo.Linha("BlipNave"));                       // MiniRadarWorldMap
+            Assert.Contains("| ui (", Jogo.Linha("BlipNave"));
             Assert.True(Vector3.Distance(Game.Find("Main Camera").transform.position, nave.position) < 25f);  // camera follows
             Assert.True(Vector3.Distance(nave.position, Vector3.zero) > 45f);
             string bip = Jogo.Linha("BipProximidade");                           // near: loud, many beeps
-            Assert.True(float.Parse(bip.Split("vol ")[1].Split(' ')[0], CultureInfo.InvariantCulture) > 0.6f, bip);
+            Assert.True(Volume(bipLonge) < 0.5f && Volume(bip) > 0.6f, bipLonge + " / " + bip);
             Assert.True(int.Parse(bip.Split("tocou ")[1].Split(' ')[0]) > 6, bip);
-
-            Assert.True(Quaternion.Angle(nuvens0, Game.Find("Nuvens").transform.rotation) > 1f);     // CloudRotation
-            Assert.True(Quaternion.Angle(sol0, Game.Find("Sol").transform.rotation) > 1f);           // SunOrbit
-            Assert.True(Vector3.Distance(africa0, Game.Find("SpawnAnchors/Africa").transform.position) > 1f);   // PlanetRotation
-            Assert.True(Vector3.Distance(tempestade0, Game.Find("Tempestade2").transform.position) > 1f);       // storms orbit
+            Assert.All(mundo.Zip(mundo0), m => Assert.NotEqual(m.Second, Jogo.Linha(m.First)));
+            Assert.Contains("| frente (", Jogo.Linha("Nuvens"));
 
             // A storm moved onto the ship's path halves its speed while the ship is inside it.
             Jogo.Run("toggle Opcao" + RespostaCerta(), "click BtnValidar", "axis Vertical 0", "wait 0.1");
@@ -340,10 +358,7 @@ namespace Tests
             Jogo.Run("axis Vertical 0");
             Assert.True(SetaParaUfo() < 5f);
             Vector3 frenteAntes = nave.forward;
-            Input.SetAxis("Mouse X", 1f);   // typed "axis Mouse X 1" fails in example/Game.cs (see report)
-            Jogo.Run("wait 0.8");
-            Input.SetAxis("Mouse X", 0f);
-            Jogo.Run("wait 0.1");
+            Jogo.Run("axis Mouse X 1", "wait 0.7", "axis Mouse X 0");
             Assert.True(Vector3.Angle(frenteAntes, nave.forward) > 45f);
             Assert.True(SetaParaUfo() < 5f);
         }

@@ -110,7 +110,8 @@ public class UiJobsTests
         R("click BtnVoltar");
         Assert.Equal("LoginScene", Cena);
         R("click BtnSair");
-        Assert.True(Application.QuitRequested);
+        Assert.True(Game.Ended);
+        Game.Start();
 
         Jogo.Entrar();
         R("click BtnJogar", "wait 1.5");
@@ -120,9 +121,9 @@ public class UiJobsTests
         R("click BtnVoltar");
         Assert.Equal("MainMenuScene", Cena);
 
-        R("click BtnResultados", "wait 0.5");
-        new GameObject("ResultadosManager").AddComponent<ResultadosManager>().VoltarAoMenu();
-        UnityHost.Wait(0.1f);
+        R("click BtnResultados", "wait 0.5", "click LinhaPremio(Clone)", "wait 0.5", "click Content/Linha(Clone)");
+        Assert.Equal("DetalheResultadoScene", Cena);
+        R("click BtnVoltar");   // ResultadosManager.VoltarAoMenu
         Assert.Equal("MainMenuScene", Cena);
         R("click BtnLogout");
         Assert.Equal("LoginScene", Cena);
