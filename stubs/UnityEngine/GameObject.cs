@@ -65,12 +65,6 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            if (type == typeof(RectTransform) || type == typeof(Transform))
-            {
-                if (type == typeof(RectTransform) && !(transformComponent is RectTransform))
-                    transformComponent.ReplaceWithRect();
-                return transformComponent;
-            }
             foreach (RequireComponent req in type.GetCustomAttributes<RequireComponent>(true))
                 if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
                     AddComponent(req.m_Type0);

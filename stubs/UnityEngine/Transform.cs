@@ -1,13 +1,12 @@
 // Stands in for UnityEngine.Transform and RectTransform: local position/rotation/scale, the world
-// transform computed from the parent chain, the hierarchy (parent, children, siblings) and directions.
-using System.Collections;
+// transform computed from the parent chain, the hierarchy (parent, children) and directions.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal List<Transform> children = new List<Transform>();
@@ -18,11 +17,7 @@ namespace UnityEngine
 
         // ---- hierarchy ----
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value, true);
-        }
+        public Transform parent => parentTransform;
 
         internal Transform root
         {
@@ -64,24 +59,6 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
-
-        // Direct children by name; "a/b" walks a path.
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (string part in n.Split('/'))
-            {
-                Transform next = null;
-                foreach (Transform c in t.children)
-                    if (c.name == part) { next = c; break; }
-                if (next == null) return null;
-                t = next;
-            }
-            return t;
-        }
-
-        public IEnumerator GetEnumerator() => new List<Transform>(children).GetEnumerator();
-
         // ---- world transform ----
 
         public Vector3 position
@@ -98,11 +75,11 @@ namespace UnityEngine
 
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
+        public Vector3 right => rotation * Vector3.right;
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -130,42 +107,16 @@ namespace UnityEngine
             else rotation = q * rotation;
         }
 
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
-        public void Rotate(float x, float y, float z, Space relativeTo) => Rotate(new Vector3(x, y, z), relativeTo);
-
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
             if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
 
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             Vector3 dir = worldPosition - position;
             if (dir.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(dir, worldUp);
-        }
-
-        // Used by AddComponent<RectTransform>() on a plain object, as Unity swaps the Transform.
-        internal void ReplaceWithRect()
-        {
-            var rt = new RectTransform
-            {
-                attachedTo = attachedTo, localPosition = localPosition, localRotation = localRotation, localScale = localScale,
-                parentTransform = parentTransform, children = children
-            };
-            foreach (Transform c in children) c.parentTransform = rt;
-            if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOfRef(this)] = rt;
-            GameObject go = attachedTo;
-            go.components[go.components.IndexOfRef(this)] = rt;
-            go.transformComponent = rt;
-            destroyed = true;
         }
     }
 
