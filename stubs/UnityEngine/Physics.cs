@@ -32,7 +32,6 @@ namespace UnityEngine
 
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         public void MovePosition(Vector3 p) => transform.position = p;
         public void MoveRotation(Quaternion r) => transform.rotation = r;
@@ -55,15 +54,13 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public bool isTrigger;
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
     }
 
     public class SphereCollider : Collider
     {
         public float radius = 0.5f;
-        public Vector3 center = Vector3.zero;
 
-        internal Vector3 WorldCenter => transform.TransformPoint(center);
+        internal Vector3 WorldCenter => transform.position;
 
         internal float WorldRadius
         {
@@ -133,12 +130,8 @@ namespace UnityEngine
         static void SendTo(Collider self, string message, Collider other)
         {
             if (!self) return;
-            var targets = new List<GameObject> { self.gameObject };
-            Rigidbody rb = self.attachedRigidbody;
-            if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
-            foreach (GameObject go in targets)
-                foreach (Component c in go.components.ToArray())
-                    if (c is MonoBehaviour mb && !mb.destroyed && mb.awoken) Messages.Send(mb, message, other);
+            foreach (Component c in self.gameObject.components.ToArray())
+                if (c is MonoBehaviour mb && !mb.destroyed && mb.awoken) Messages.Send(mb, message, other);
         }
     }
 }
