@@ -14,18 +14,10 @@ namespace UnityEngine
 
         public override string name { get => attachedTo != null ? attachedTo.name : base.name; set { if (attachedTo != null) attachedTo.name = value; } }
 
-        public string tag { get => attachedTo.tag; set => attachedTo.tag = value; }
-        public bool CompareTag(string t) => attachedTo.tag == t;
-
         public T GetComponent<T>() => attachedTo.GetComponent<T>();
-        public Component GetComponent(Type type) => attachedTo.GetComponent(type);
-        public T[] GetComponents<T>() => attachedTo.GetComponents<T>();
         public T GetComponentInChildren<T>() => attachedTo.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => attachedTo.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => attachedTo.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => attachedTo.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => attachedTo.GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => attachedTo.GetComponentInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -65,6 +57,5 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine);
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
     }
 }

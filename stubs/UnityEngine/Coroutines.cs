@@ -52,12 +52,6 @@ namespace UnityEngine
             running.Remove(co);
         }
 
-        public static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in running.ToArray())
-                if (co.owner == (object)owner && co.root == routine) Stop(co);
-        }
-
         public static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine co in running.ToArray())

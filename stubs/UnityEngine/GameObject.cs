@@ -1,5 +1,5 @@
 // Stands in for UnityEngine.GameObject: components, active state, tag/layer, AddComponent (with RequireComponent),
-// GetComponent(s)(InChildren/InParent), GameObject.Find (active only) and FindGameObjectWithTag.
+// GetComponent(s)(InChildren), GameObject.Find (active only) and FindGameObjectWithTag.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -30,13 +30,9 @@ namespace UnityEngine
             transformComponent.attachedTo = this;
             this.components.Add(transformComponent);
             UnityHost.Register(this);
-            foreach (Type t in components)
-                if (!typeof(Transform).IsAssignableFrom(t))
-                    AddComponent(t);
         }
 
         public Transform transform => transformComponent;
-        public GameObject gameObject => this;
 
         public bool activeSelf => activeSelfFlag;
 
@@ -56,8 +52,6 @@ namespace UnityEngine
             activeSelfFlag = value;
             UnityHost.SyncTree(this);
         }
-
-        public bool CompareTag(string t) => tag == t;
 
         // ---- components ----
 
@@ -93,15 +87,11 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             T[] all = GetComponentsInChildren<T>(includeInactive);
             return all.Length > 0 ? all[0] : default;
         }
-
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -119,19 +109,6 @@ namespace UnityEngine
                 Collect(child.gameObject, includeInactive, list);
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive)
-        {
-            for (Transform t = transformComponent; t != null; t = t.parent)
-            {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null) return found;
-            }
-            return default;
-        }
-
         // ---- static look-ups (loaded scene and DontDestroyOnLoad objects; never prefabs) ----
 
         public static GameObject Find(string name)
@@ -139,22 +116,9 @@ namespace UnityEngine
             foreach (GameObject go in UnityHost.SceneObjectsInHierarchyOrder())
             {
                 if (!go.activeInHierarchy) continue;
-                if (name.Contains("/") ? PathMatches(go, name) : go.name == name) return go;
+                if (go.name == name) return go;
             }
             return null;
-        }
-
-        static bool PathMatches(GameObject go, string path)
-        {
-            bool rooted = path.StartsWith("/");
-            string[] parts = path.Trim('/').Split('/');
-            Transform t = go.transform;
-            for (int i = parts.Length - 1; i >= 0; i--)
-            {
-                if (t == null || t.name != parts[i]) return false;
-                t = t.parent;
-            }
-            return !rooted || t == null;
         }
 
         public static GameObject FindGameObjectWithTag(string tag)
