@@ -1,7 +1,6 @@
 // Stands in for Unity's Object.Instantiate: copies a GameObject hierarchy with its components (field by field,
 // base classes included) and re-points references that point inside the original to the copies.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine.Events;
@@ -10,12 +9,9 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        static readonly MethodInfo memberwiseClone =
-            typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
-
         static readonly Dictionary<Type, List<FieldInfo>> fieldCache = new Dictionary<Type, List<FieldInfo>>();
 
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation) where T : Object
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -31,20 +27,7 @@ namespace UnityEngine
             {
                 copy.transformComponent.parentTransform = parent;
                 parent.children.Add(copy.transformComponent);
-                if (worldPositionStays && position == null)
-                {
-                    // Keep the original's world placement.
-                    copy.transform.position = source.transform.position;
-                    copy.transform.rotation = source.transform.rotation;
-                }
             }
-            else if (position == null)
-            {
-                copy.transform.position = source.transform.position;
-                copy.transform.rotation = source.transform.rotation;
-            }
-            if (position != null) copy.transform.position = position.Value;
-            if (rotation != null) copy.transform.rotation = rotation.Value;
 
             UnityHost.SyncTree(copy);
             return (T)map[original];
@@ -126,22 +109,6 @@ namespace UnityEngine
                 if (!arr.GetType().GetElementType().IsValueType)
                     for (int i = 0; i < na.Length; i++) na.SetValue(Remap(arr.GetValue(i), map), i);
                 return na;
-            }
-            Type type = v.GetType();
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                var nl = (IList)Activator.CreateInstance(type);
-                foreach (object item in (IList)v) nl.Add(Remap(item, map));
-                return nl;
-            }
-            // Plain [Serializable] classes are copied by value, as Unity serializes them.
-            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !(v is Delegate) && type.Assembly != typeof(object).Assembly)
-            {
-                if (map.TryGetValue(v, out object done)) return done;
-                object copy = memberwiseClone.Invoke(v, null);
-                map[v] = copy;
-                RemapFields(copy, map);
-                return copy;
             }
             return v;
         }
