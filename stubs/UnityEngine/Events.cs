@@ -1,5 +1,5 @@
 // Stands in for UnityEngine.Events: UnityEvent / UnityEvent<T> holding runtime listeners (AddListener,
-// RemoveListener, RemoveAllListeners, Invoke) and the UnityAction delegates.
+// RemoveAllListeners, Invoke) and the UnityAction delegates.
 using System;
 using System.Collections.Generic;
 
@@ -7,7 +7,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     public abstract class UnityEventBase
     {
@@ -33,7 +32,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void Invoke()
         {
             foreach (Delegate d in listeners.ToArray()) ((UnityAction)d)();
@@ -43,7 +41,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in listeners.ToArray()) ((UnityAction<T0>)d)(arg0);
