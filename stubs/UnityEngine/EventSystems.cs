@@ -1,14 +1,12 @@
-// Stands in for UnityEngine.EventSystems: EventSystem.current (the enabled EventSystem) with the selected
-// object, IPointerClickHandler and PointerEventData.
+// Stands in for UnityEngine.EventSystems: EventSystem.current (the enabled EventSystem), IPointerClickHandler
+// and PointerEventData.
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : MonoBehaviour
     {
         public static EventSystem current { get; set; }
 
-        public GameObject currentSelectedGameObject { get; private set; }
-
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+        public void SetSelectedGameObject(GameObject selected) { }
 
         void OnEnable()
         {
@@ -21,24 +19,12 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
     }
 
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton { Left, Right, Middle }
-
-        public InputButton button = InputButton.Left;
-        public Vector2 position;
-
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-    }
-
-    public interface IEventSystemHandler { }
-
-    public interface IPointerClickHandler : IEventSystemHandler
+    public interface IPointerClickHandler
     {
         void OnPointerClick(PointerEventData eventData);
     }
