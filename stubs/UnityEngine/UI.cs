@@ -14,28 +14,13 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         public Sprite sprite;
-        public Type type;
         public bool preserveAspect;
     }
 
     public struct ColorBlock
     {
         public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
-
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = Color.white,
-            highlightedColor = new Color(0.96f, 0.96f, 0.96f),
-            pressedColor = new Color(0.78f, 0.78f, 0.78f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f),
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f
-        };
     }
 
     public class Selectable : MonoBehaviour
@@ -44,18 +29,9 @@ namespace UnityEngine.UI
 
         public bool interactable = true;
         public Transition transition = Transition.ColorTint;
-        public ColorBlock colors = ColorBlock.defaultColorBlock;
-        public Graphic targetGraphic;
-
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
+        public ColorBlock colors;
 
         public bool IsInteractable() => interactable;
-
-        // As Unity's Selectable.Reset / Awake: the target graphic is the object's own Graphic when unset.
-        void Awake()
-        {
-            if (targetGraphic == null) targetGraphic = GetComponent<Graphic>();
-        }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -93,9 +69,6 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler
     {
-        public class ToggleEvent : UnityEvent<bool> { }
-
-        public ToggleEvent onValueChanged = new ToggleEvent();
         ToggleGroup toggleGroup;
         bool on;
 
@@ -128,7 +101,6 @@ namespace UnityEngine.UI
             on = value;
             if (value && toggleGroup != null && toggleGroup.isActiveAndEnabled && isActiveAndEnabled)
                 toggleGroup.NotifyToggleOn(this, sendCallback);
-            if (sendCallback) onValueChanged.Invoke(on);
         }
 
         public void OnPointerClick(PointerEventData eventData)
@@ -139,23 +111,12 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public class SliderEvent : UnityEvent<float> { }
-
-        public SliderEvent onValueChanged = new SliderEvent();
-        public float minValue;
-        public float maxValue = 1f;
         float current;
 
         public float value
         {
             get => current;
-            set
-            {
-                float v = Mathf.Clamp(value, minValue, maxValue);
-                if (v == current) return;
-                current = v;
-                onValueChanged.Invoke(v);
-            }
+            set => current = Mathf.Clamp01(value);
         }
     }
 
