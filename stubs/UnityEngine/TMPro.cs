@@ -1,5 +1,5 @@
 // Stands in for TextMesh Pro as plain holders: TMP_Text (TextMeshProUGUI for UI, TextMeshPro for 3D),
-// TMP_InputField and TMP_Dropdown with their change events.
+// TMP_InputField and TMP_Dropdown with its change event.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -25,10 +25,6 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-
-        public class OnChangeEvent : UnityEvent<string> { }
-
-        public OnChangeEvent onValueChanged = new OnChangeEvent();
         public TMP_Text textComponent;
         string current = "";
 
@@ -41,7 +37,6 @@ namespace TMPro
                 if (v == current) return;
                 current = v;
                 if (textComponent != null) textComponent.text = v;
-                onValueChanged.Invoke(v);
             }
         }
     }
@@ -51,8 +46,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public Sprite image;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
 
