@@ -15,10 +15,7 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get; internal set; } = true;
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
     {
@@ -29,7 +26,6 @@ namespace UnityEngine
         internal int resumeFrame;          // yield null: not before this frame
         internal double resumeTime;        // WaitForSeconds: not before this game time
         internal Coroutine waitingFor;     // yield a Coroutine
-        internal AsyncOperation waitingOp; // yield an AsyncOperation
     }
 
     internal static class Coroutines
@@ -72,14 +68,12 @@ namespace UnityEngine
         static bool Ready(Coroutine co)
         {
             if (co.waitingFor != null) return co.waitingFor.finished;
-            if (co.waitingOp != null) return co.waitingOp.isDone;
             return Time.frameCount >= co.resumeFrame && UnityHost.timeNow + 1e-6 >= co.resumeTime;
         }
 
         static void Step(Coroutine co)
         {
             co.waitingFor = null;
-            co.waitingOp = null;
             co.resumeFrame = 0;
             co.resumeTime = 0;
             while (!co.finished)
@@ -111,9 +105,8 @@ namespace UnityEngine
                         if (other.finished) continue;
                         co.waitingFor = other;
                         return;
-                    case AsyncOperation op:
+                    case AsyncOperation:
                         // as in Unity, even a finished operation resumes its coroutine in a later frame
-                        if (!op.isDone) co.waitingOp = op;
                         co.resumeFrame = Time.frameCount + 1;
                         return;
                     case IEnumerator nested:

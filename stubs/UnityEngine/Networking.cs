@@ -25,9 +25,7 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         internal byte[] bytes = new byte[0];
-        public byte[] data => bytes;
         public string text => Encoding.UTF8.GetString(bytes);
-        public bool isDone { get; internal set; }
         internal virtual string Receive(byte[] body) { bytes = body; return null; }
         public void Dispose() { }
     }
@@ -50,10 +48,7 @@ namespace UnityEngine.Networking
         public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
@@ -71,7 +66,6 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
-        public bool isDone { get; private set; }
 
         public UnityWebRequest(string url, string method)
         {
@@ -90,7 +84,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             Send();
-            return new UnityWebRequestAsyncOperation { webRequest = this, isDone = true };
+            return new UnityWebRequestAsyncOperation();
         }
 
         void Send()
@@ -129,8 +123,6 @@ namespace UnityEngine.Networking
                 result = Result.ConnectionError;
                 error = "Cannot connect to destination host";
             }
-            isDone = true;
-            if (downloadHandler != null) downloadHandler.isDone = true;
         }
 
         public void Dispose() { }
