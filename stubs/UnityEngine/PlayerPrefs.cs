@@ -48,7 +48,6 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) => Set(key, "string", value ?? "");
         public static void SetInt(string key, int value) => Set(key, "int", value.ToString(CultureInfo.InvariantCulture));
-        public static void SetFloat(string key, float value) => Set(key, "float", value.ToString("R", CultureInfo.InvariantCulture));
 
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, "string") ?? defaultValue;
@@ -56,10 +55,6 @@ namespace UnityEngine
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) =>
             Get(key, "int") is string s ? int.Parse(s, CultureInfo.InvariantCulture) : defaultValue;
-
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) =>
-            Get(key, "float") is string s ? float.Parse(s, CultureInfo.InvariantCulture) : defaultValue;
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
