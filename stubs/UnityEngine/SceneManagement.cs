@@ -4,15 +4,9 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
 
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
-
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) => UnityHost.RequestLoad(sceneName);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => UnityHost.RequestLoad(sceneName);
-        public static Scene GetActiveScene() => new Scene { name = UnityHost.CurrentScene };
     }
 }
