@@ -2,7 +2,6 @@
 // (System.Text.Json with fields, case-sensitive names; numbers also read from strings; absent fields keep their
 // default). Malformed JSON throws an ArgumentException, as Unity's does.
 using System;
-using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -12,27 +11,13 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
-        static readonly JsonSerializerOptions options = MakeOptions(false);
-        static readonly JsonSerializerOptions prettyOptions = MakeOptions(true);
-
-        static JsonSerializerOptions MakeOptions(bool pretty)
+        static readonly JsonSerializerOptions options = new JsonSerializerOptions
         {
-            var o = new JsonSerializerOptions
-            {
-                IncludeFields = true,
-                PropertyNameCaseInsensitive = false,
-                NumberHandling = JsonNumberHandling.AllowReadingFromString | JsonNumberHandling.AllowNamedFloatingPointLiterals,
-                WriteIndented = pretty,
-                TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { OnlySerializedFields } },
-            };
-            o.Converters.Add(new LenientString());
-            o.Converters.Add(new LenientBool());
-            o.Converters.Add(new LenientNumber<int>(d => (int)d));
-            o.Converters.Add(new LenientNumber<long>(d => (long)d));
-            o.Converters.Add(new LenientNumber<float>(d => (float)d));
-            o.Converters.Add(new LenientNumber<double>(d => d));
-            return o;
-        }
+            IncludeFields = true,
+            PropertyNameCaseInsensitive = false,
+            NumberHandling = JsonNumberHandling.AllowReadingFromString | JsonNumberHandling.AllowNamedFloatingPointLiterals,
+            TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { OnlySerializedFields } },
+        };
 
         // Unity serializes fields only (public, or [SerializeField]), never properties or [NonSerialized] fields.
         static void OnlySerializedFields(JsonTypeInfo info)
@@ -61,91 +46,10 @@ namespace UnityEngine
             catch (FormatException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
-            return JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? prettyOptions : options);
-        }
-
-        // A string field also takes a number or a boolean (kept as its text).
-        sealed class LenientString : JsonConverter<string>
-        {
-            public override string Read(ref Utf8JsonReader r, Type t, JsonSerializerOptions o)
-            {
-                switch (r.TokenType)
-                {
-                    case JsonTokenType.String: return r.GetString();
-                    case JsonTokenType.Null: return null;
-                    case JsonTokenType.Number:
-                    case JsonTokenType.True:
-                    case JsonTokenType.False:
-                        using (JsonDocument d = JsonDocument.ParseValue(ref r)) return d.RootElement.GetRawText();
-                    default: throw new JsonException("Expected a string.");
-                }
-            }
-
-            public override void Write(Utf8JsonWriter w, string v, JsonSerializerOptions o) => w.WriteStringValue(v ?? "");
-        }
-
-        // A bool field also takes 0/1 and "true"/"false"/"0"/"1".
-        sealed class LenientBool : JsonConverter<bool>
-        {
-            public override bool Read(ref Utf8JsonReader r, Type t, JsonSerializerOptions o)
-            {
-                switch (r.TokenType)
-                {
-                    case JsonTokenType.True: return true;
-                    case JsonTokenType.False: return false;
-                    case JsonTokenType.Null: return false;
-                    case JsonTokenType.Number: return r.GetDouble() != 0;
-                    case JsonTokenType.String:
-                        string s = r.GetString().Trim();
-                        return s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase) ||
-                               (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double n) && n != 0);
-                    default: throw new JsonException("Expected a boolean.");
-                }
-            }
-
-            public override void Write(Utf8JsonWriter w, bool v, JsonSerializerOptions o) => w.WriteBooleanValue(v);
-        }
-    
-        // A number field also takes a numeric string; null or "" leave 0 (as Unity does).
-        sealed class LenientNumber<T> : JsonConverter<T>
-        {
-            readonly Func<double, T> convert;
-            public LenientNumber(Func<double, T> convert) { this.convert = convert; }
-
-            public override T Read(ref Utf8JsonReader r, Type t, JsonSerializerOptions o)
-            {
-                switch (r.TokenType)
-                {
-                    case JsonTokenType.Number:
-                        if (typeof(T) == typeof(long) && r.TryGetInt64(out long l)) return (T)(object)l;
-                        return convert(r.GetDouble());
-                    case JsonTokenType.Null: return default;
-                    case JsonTokenType.True: return convert(1);
-                    case JsonTokenType.False: return convert(0);
-                    case JsonTokenType.String:
-                        string s = r.GetString().Trim();
-                        if (s.Length == 0) return default;
-                        if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double d)) return convert(d);
-                        throw new JsonException("Expected a number, got \"" + s + "\".");
-                    default: throw new JsonException("Expected a number.");
-                }
-            }
-
-            public override void Write(Utf8JsonWriter w, T v, JsonSerializerOptions o)
-            {
-                switch (v)
-                {
-                    case int i: w.WriteNumberValue(i); break;
-                    case long l: w.WriteNumberValue(l); break;
-                    case float f: w.WriteNumberValue(f); break;
-                    default: w.WriteNumberValue(Convert.ToDouble(v, CultureInfo.InvariantCulture)); break;
-                }
-            }
+            return JsonSerializer.Serialize(obj, obj.GetType(), options);
         }
     }
 }
