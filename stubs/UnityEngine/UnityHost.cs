@@ -100,11 +100,6 @@ namespace UnityEngine
 
         public static GameObject MakePrefab(GameObject go)
         {
-            if (go.transform.parent != null)
-            {
-                go.transform.parent.children.RemoveRef(go.transform);
-                go.transform.parentTransform = null;
-            }
             MarkPrefab(go);
             return go;
         }
@@ -296,18 +291,6 @@ namespace UnityEngine
                 }
                 Transform p = go.transform.parent;
                 if (p != null) p.children.RemoveRef(go.transform);
-            }
-            else if (obj is Component comp && comp.gameObject != null)
-            {
-                if (comp is MonoBehaviour mb)
-                {
-                    Coroutines.StopAll(mb);
-                    if (mb.live) { mb.live = false; Messages.Send(mb, "OnDisable"); }
-                    if (mb.awoken) Messages.Send(mb, "OnDestroy");
-                    behaviours.RemoveRef(mb);
-                }
-                comp.gameObject.components.RemoveRef(comp);
-                comp.destroyed = true;
             }
             else obj.destroyed = true;
         }
