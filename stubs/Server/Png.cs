@@ -1,70 +1,14 @@
-// Stand-in for the prizes' pictures on the PHP backend: one blank 8x8 white PNG, made in code.
-using System.IO;
-using System.IO.Compression;
-using System.Text;
-
+// Stand-in for the prizes' pictures on the PHP backend: one blank 8x8 white PNG, as its bytes.
 namespace QuavitorServer
 {
     public static class Png
     {
-        public static readonly byte[] Blank = Make(8, 8);
-
-        static byte[] Make(int w, int h)
+        public static readonly byte[] Blank =
         {
-            byte[] raw = new byte[h * (1 + w * 3)];
-            for (int i = 0; i < raw.Length; i++)
-                raw[i] = (i % (1 + w * 3) == 0) ? (byte)0 : (byte)0xFF; // filter byte 0, then white RGB
-
-            byte[] idat;
-            using (var ms = new MemoryStream())
-            {
-                using (var z = new ZLibStream(ms, CompressionLevel.Optimal, true))
-                    z.Write(raw, 0, raw.Length);
-                idat = ms.ToArray();
-            }
-
-            byte[] ihdr = new byte[13];
-            BigEndian(ihdr, 0, (uint)w);
-            BigEndian(ihdr, 4, (uint)h);
-            ihdr[8] = 8;  // bit depth
-            ihdr[9] = 2;  // colour type RGB
-            // compression, filter, interlace: 0
-
-            using (var png = new MemoryStream())
-            {
-                png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
-                Chunk(png, "IHDR", ihdr);
-                Chunk(png, "IDAT", idat);
-                Chunk(png, "IEND", new byte[0]);
-                return png.ToArray();
-            }
-        }
-
-        static void Chunk(Stream s, string type, byte[] data)
-        {
-            byte[] b = new byte[12 + data.Length];
-            BigEndian(b, 0, (uint)data.Length);
-            Encoding.ASCII.GetBytes(type, 0, 4, b, 4);
-            data.CopyTo(b, 8);
-            BigEndian(b, 8 + data.Length, Crc(b, 4, 4 + data.Length));
-            s.Write(b, 0, b.Length);
-        }
-
-        static void BigEndian(byte[] b, int at, uint v)
-        {
-            b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v;
-        }
-
-        static uint Crc(byte[] b, int start, int count)
-        {
-            uint c = 0xFFFFFFFF;
-            for (int i = start; i < start + count; i++)
-            {
-                c ^= b[i];
-                for (int k = 0; k < 8; k++)
-                    c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
-            }
-            return c ^ 0xFFFFFFFF;
-        }
+            0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A,
+            0x00, 0x00, 0x00, 0x0D, 0x49, 0x48, 0x44, 0x52, 0x00, 0x00, 0x00, 0x08, 0x00, 0x00, 0x00, 0x08, 0x08, 0x02, 0x00, 0x00, 0x00, 0x4B, 0x6D, 0x29, 0xDC,
+            0x00, 0x00, 0x00, 0x0F, 0x49, 0x44, 0x41, 0x54, 0x78, 0x9C, 0x63, 0xF8, 0x8F, 0x03, 0x30, 0x0C, 0x2D, 0x09, 0x00, 0xBA, 0x1E, 0xBF, 0x41, 0x30, 0x93, 0x0A, 0xFC,
+            0x00, 0x00, 0x00, 0x00, 0x49, 0x45, 0x4E, 0x44, 0xAE, 0x42, 0x60, 0x82
+        };
     }
 }
