@@ -62,7 +62,6 @@ namespace QuavitorServer
         public int id_resultado;
         public int id_usuario;
         public int id_premio;
-        public int id_sessao;
         public int numero_respostas_certas;
         public int numero_pontos_total;
         public int tempo_total;                 // seconds
@@ -91,7 +90,6 @@ namespace QuavitorServer
         public int id_premio;
         public string estado;   // "aberta", "finalizada", "cancelada"
         public DateTime inicio;
-        public string origem;
         public string motivo;
     }
 
@@ -184,7 +182,7 @@ namespace QuavitorServer
                     case "get_estado_missao.php": return Estado(eu, Int(form, "id_premio"), agora);
                     case "inscrever_missao.php": return Inscrever(eu, Int(form, "id_premio"), agora);
                     case "get_tentativas_gratis.php": return Tentativas(eu, Int(form, "id_premio"), agora);
-                    case "iniciar_missao.php": return Iniciar(eu, Int(form, "id_premio"), Campo(form, "origem_inicio"), agora);
+                    case "iniciar_missao.php": return Iniciar(eu, Int(form, "id_premio"), agora);
                     case "finalizar_missao.php": return Finalizar(eu, form, agora);
                     case "cancelar_missao.php": return Cancelar(eu, Campo(form, "token_sessao"), Campo(form, "motivo"));
                     case "get_resultados_premios.php":
@@ -255,7 +253,7 @@ namespace QuavitorServer
                 "limite_tentativas_diarias", LimiteTentativasDiarias, "data_ref", agora.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "erro", "");
         }
 
-        Dictionary<string, object> Iniciar(Jogador eu, int idPremio, string origem, DateTime agora)
+        Dictionary<string, object> Iniciar(Jogador eu, int idPremio, DateTime agora)
         {
             Premio p = PremioPorId(idPremio);
             if (p == null) return Erro("Prémio não encontrado.");
@@ -281,7 +279,7 @@ namespace QuavitorServer
             var s = new SessaoMissao
             {
                 id_sessao = Sessoes.Count + 1, token_sessao = NovoToken(), id_usuario = eu.id_usuario, id_premio = p.id_premio,
-                estado = "aberta", inicio = agora, origem = origem
+                estado = "aberta", inicio = agora
             };
             Sessoes.Add(s);
             return J("ok", true, "msg", "Missão iniciada.", "id_sessao", s.id_sessao, "token_sessao", s.token_sessao,
@@ -301,7 +299,7 @@ namespace QuavitorServer
             double.TryParse(Campo(form, "tempo_total").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out segundos);
             var r = new Resultado
             {
-                id_resultado = proximoResultado++, id_usuario = eu.id_usuario, id_premio = s.id_premio, id_sessao = s.id_sessao,
+                id_resultado = proximoResultado++, id_usuario = eu.id_usuario, id_premio = s.id_premio,
                 numero_respostas_certas = Int(form, "numero_respostas_certas"), numero_pontos_total = Int(form, "numero_pontos_total"),
                 tempo_total = (int)Math.Round(segundos), tempo_total_centisegundos = (int)Math.Round(segundos * 100), Data = agora
             };
