@@ -107,7 +107,7 @@ namespace QuavitorServer
             ctx.Response.Close();
         }
 
-        // Query string plus the body: application/x-www-form-urlencoded or multipart/form-data (what a WWWForm sends).
+        // Query string plus the body: application/x-www-form-urlencoded (what a WWWForm sends).
         static Dictionary<string, string> ReadForm(HttpListenerRequest req)
         {
             var form = new Dictionary<string, string>();
@@ -118,26 +118,7 @@ namespace QuavitorServer
             using (var r = new StreamReader(req.InputStream, Encoding.UTF8))
                 body = r.ReadToEnd();
 
-            string type = req.ContentType ?? "";
-            int b = type.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
-            if (type.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase) && b >= 0)
-            {
-                string boundary = "--" + type.Substring(b + 9).Trim().Trim('"');
-                foreach (string part in body.Split(boundary))
-                {
-                    int sep = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                    int n = part.IndexOf("name=\"", StringComparison.OrdinalIgnoreCase);
-                    if (sep < 0 || n < 0 || n > sep) continue;
-                    int nEnd = part.IndexOf('"', n + 6);
-                    string value = part.Substring(sep + 4);
-                    if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
-                    form[part.Substring(n + 6, nEnd - n - 6)] = value;
-                }
-            }
-            else
-            {
-                ParseUrlEncoded(body, form);
-            }
+            ParseUrlEncoded(body, form);
             return form;
         }
 
