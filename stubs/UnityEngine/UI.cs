@@ -56,14 +56,14 @@ namespace UnityEngine.UI
             bool old = allowSwitchOff;
             allowSwitchOff = true;
             foreach (Toggle t in toggles.ToArray())
-                if (t) t.Set(false, sendCallback);
+                if (t) t.Set(false);
             allowSwitchOff = old;
         }
 
-        internal void NotifyToggleOn(Toggle on, bool sendCallback)
+        internal void NotifyToggleOn(Toggle on)
         {
             foreach (Toggle t in toggles.ToArray())
-                if (t && t != on) t.Set(false, sendCallback);
+                if (t && t != on) t.Set(false);
         }
     }
 
@@ -82,14 +82,14 @@ namespace UnityEngine.UI
                 if (value != null)
                 {
                     if (!value.toggles.Contains(this)) value.toggles.Add(this);
-                    if (on) value.NotifyToggleOn(this, true);
+                    if (on) value.NotifyToggleOn(this);
                 }
             }
         }
 
-        public bool isOn { get => on; set => Set(value, true); }
+        public bool isOn { get => on; set => Set(value); }
 
-        internal void Set(bool value, bool sendCallback)
+        internal void Set(bool value)
         {
             if (on == value) return;
             // As Unity: in an active group that may not be empty, the last toggle on stays on.
@@ -100,7 +100,7 @@ namespace UnityEngine.UI
             }
             on = value;
             if (value && toggleGroup != null && toggleGroup.isActiveAndEnabled && isActiveAndEnabled)
-                toggleGroup.NotifyToggleOn(this, sendCallback);
+                toggleGroup.NotifyToggleOn(this);
         }
 
         public void OnPointerClick(PointerEventData eventData)
