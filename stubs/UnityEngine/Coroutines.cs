@@ -15,21 +15,16 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get; internal set; } = true;
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool finished;
         internal int resumeFrame;          // yield null: not before this frame
         internal double resumeTime;        // WaitForSeconds: not before this game time
         internal Coroutine waitingFor;     // yield a Coroutine
-        internal AsyncOperation waitingOp; // yield an AsyncOperation
     }
 
     internal static class Coroutines
@@ -38,7 +33,7 @@ namespace UnityEngine
 
         public static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner, root = routine };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             running.Add(co);
             Step(co);
@@ -50,12 +45,6 @@ namespace UnityEngine
             if (co == null) return;
             co.finished = true;
             running.Remove(co);
-        }
-
-        public static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in running.ToArray())
-                if (co.owner == (object)owner && co.root == routine) Stop(co);
         }
 
         public static void StopAll(MonoBehaviour owner)
@@ -78,14 +67,12 @@ namespace UnityEngine
         static bool Ready(Coroutine co)
         {
             if (co.waitingFor != null) return co.waitingFor.finished;
-            if (co.waitingOp != null) return co.waitingOp.isDone;
             return Time.frameCount >= co.resumeFrame && UnityHost.timeNow + 1e-6 >= co.resumeTime;
         }
 
         static void Step(Coroutine co)
         {
             co.waitingFor = null;
-            co.waitingOp = null;
             co.resumeFrame = 0;
             co.resumeTime = 0;
             while (!co.finished)
@@ -117,9 +104,8 @@ namespace UnityEngine
                         if (other.finished) continue;
                         co.waitingFor = other;
                         return;
-                    case AsyncOperation op:
+                    case AsyncOperation:
                         // as in Unity, even a finished operation resumes its coroutine in a later frame
-                        if (!op.isDone) co.waitingOp = op;
                         co.resumeFrame = Time.frameCount + 1;
                         return;
                     case IEnumerator nested:
