@@ -65,8 +65,6 @@ namespace UnityEngine
 
         public Shader shader;
 
-        public Color color => GetColor("_Color");
-
         public bool HasProperty(string name) => props.values.ContainsKey(MaterialPropertyBlock.Key(name));
         public Color GetColor(string name) => props.GetColor(name);
     }
