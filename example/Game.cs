@@ -161,8 +161,11 @@ namespace Example
                 {
                     var p = go.transform.position;
                     what.Add("pos " + V(p.x, p.y, p.z));
-                    var f = go.transform.forward;
-                    if (Quaternion.Angle(go.transform.rotation, Quaternion.identity) > 0.01f) what.Add("frente " + V(f.x, f.y, f.z));
+                    if (Quaternion.Angle(go.transform.rotation, Quaternion.identity) > 0.01f)
+                    {
+                        var f = go.transform.forward;
+                        what.Add("frente " + V(f.x, f.y, f.z));
+                    }
                 }
                 else if (go.GetComponent<Image>() != null && !((RectTransform)go.transform).anchoredPosition.Equals(Vector2.zero))
                 {

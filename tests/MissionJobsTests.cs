@@ -48,26 +48,33 @@ namespace Tests
                 Jogo.Run("axis Mouse X " + (ViragemParaUfo() / 11.1f).ToString(CultureInfo.InvariantCulture));
             Jogo.Run("axis Mouse X 0");   // the popup clears its toggles a frame after opening
             Assert.StartsWith("Pergunta ", Texto("PopupPergunta/TxtTitulo"));
-            string pergunta = Texto("TxtPergunta");
-            lock (Jogo.Servidor.State.Lock)
-                return junto && LocalizacaoMapper.NormalizarLocalizacaoBD(Jogo.Servidor.State.Perguntas.Single(p => p.pergunta == pergunta).localizacao) == local;
+            return junto && LocalizacaoMapper.NormalizarLocalizacaoBD(PerguntaNoEcra().localizacao) == local;
         }
 
-        // Degrees to turn (clockwise seen from above) from the ship's nose to the UFO along the surface.
+        // The way from the ship to the UFO along the surface.
+        static Vector3 ParaUfo()
+        {
+            Vector3 nave = Game.Find("Nave_Homem").transform.position;
+            return Vector3.ProjectOnPlane(Game.Find("UFO").transform.position - nave, nave.normalized);
+        }
+
+        // Degrees to turn (clockwise seen from above) from the ship's nose to the UFO.
         static float ViragemParaUfo()
         {
             Transform nave = Game.Find("Nave_Homem").transform;
-            Vector3 paraUfo = Vector3.ProjectOnPlane(Game.Find("UFO").transform.position - nave.position, nave.position.normalized);
+            Vector3 paraUfo = ParaUfo();
             return Vector3.Angle(nave.forward, paraUfo) * Math.Sign(Vector3.Dot(Vector3.Cross(nave.forward, paraUfo), nave.position));
         }
 
-        // The right option of the question on screen, as the backend holds it.
-        static string RespostaCerta()
+        // The question on screen, as the backend holds it.
+        static Pergunta PerguntaNoEcra()
         {
             string pergunta = Texto("TxtPergunta");
             lock (Jogo.Servidor.State.Lock)
-                return Jogo.Servidor.State.Perguntas.Single(p => p.pergunta == pergunta).resposta_certa;
+                return Jogo.Servidor.State.Perguntas.Single(p => p.pergunta == pergunta);
         }
+
+        static string RespostaCerta() => PerguntaNoEcra().resposta_certa;
 
         static string CertaDe(int idPergunta)
         {
@@ -131,11 +138,7 @@ namespace Tests
         }
 
         // Angle between the arrow and the way to the UFO over the surface.
-        static float SetaParaUfo()
-        {
-            Vector3 nave = Game.Find("Nave_Homem").transform.position, ufo = Game.Find("UFO").transform.position;
-            return Vector3.Angle(Game.Find("Seta").transform.forward, Vector3.ProjectOnPlane(ufo - nave, nave.normalized));
-        }
+        static float SetaParaUfo() => Vector3.Angle(Game.Find("Seta").transform.forward, ParaUfo());
 
         static float Volume(string linha) => float.Parse(linha.Split("vol ")[1].Split(' ')[0], CultureInfo.InvariantCulture);
 
