@@ -1,6 +1,7 @@
 // Stands in for Unity's coroutines: StartCoroutine runs to the first yield at once; yield null (next frame),
 // WaitForSeconds (game time), a nested IEnumerator (inline sub-coroutine), a Coroutine (waits for its end) and
 // an AsyncOperation (web requests are finished at once; the coroutine resumes next frame). A coroutine ends with its behaviour's object.
+// One that throws is logged and ends; as in Unity, a coroutine waiting on it never resumes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -84,7 +85,7 @@ namespace UnityEngine
                 catch (Exception e)
                 {
                     Debug.LogError(e.ToString(), co.owner);
-                    Stop(co);
+                    running.Remove(co);   // not finished: a coroutine waiting on it stays waiting
                     return;
                 }
                 if (co.finished) return; // stopped from inside
