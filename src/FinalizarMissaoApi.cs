@@ -124,6 +124,11 @@ public class FinalizarMissaoApi : MonoBehaviour
                 yield break;
             }
 
+            if (resp == null)
+            {
+                onDone?.Invoke(false, null, "Resposta vazia.");
+                yield break;
+            }
 
             if (!resp.ok)
             {

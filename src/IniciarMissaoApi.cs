@@ -134,6 +134,12 @@ public class IniciarMissaoApi : MonoBehaviour
                 yield break;
             }
 
+            if (resp == null)
+            {
+                onDone?.Invoke(false, null, "Resposta vazia.");
+                yield break;
+            }
+
             if (!resp.ok)
             {
                 // ✅ Sessão expirada/inválida -> enviar para "Entrar"

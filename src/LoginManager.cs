@@ -353,7 +353,7 @@ public class LoginManager : MonoBehaviour
 
     private void LimparSessaoGuardada()
     {
-        // manter o rememberMe e as credenciais para ser lida nas outras cenas
+        // manter o rememberMe e o email guardado para ser lido nas outras cenas
         PlayerPrefs.DeleteKey("id_usuario");
         PlayerPrefs.DeleteKey("Nome");
         PlayerPrefs.DeleteKey("Nickname");
@@ -447,7 +447,7 @@ public class LoginManager : MonoBehaviour
         if (lembrar)
         {
             PlayerPrefs.SetString("saved_email", email ?? "");
-            PlayerPrefs.SetString("saved_password", password ?? "");
+            PlayerPrefs.DeleteKey("saved_password");
         }
         else
         {
@@ -463,7 +463,7 @@ public class LoginManager : MonoBehaviour
         if (PlayerPrefs.GetInt("rememberMe", 0) == 1)
         {
             // Se o utilizador marcou Remember Me, limpamos só a sessão
-            // para o email e password continuarem guardados localmente
+            // para o email continuar guardado localmente
             PlayerPrefs.SetInt("rememberMe", 1);
         }
         else

@@ -320,6 +320,8 @@ public class MissionCardUI : MonoBehaviour
             t += 0.1f;
             yield return new WaitForSeconds(0.1f);
         }
+
+        imageViewerPopup.Abrir(ObterSpritesValidos(), 0);
     }
 
     private IEnumerator PrecarregarImagensEmParalelo()
@@ -491,7 +493,7 @@ public class MissionCardUI : MonoBehaviour
 
         if (!terminou || !okFinal || respFinal == null || !respFinal.ok)
         {
-            estadoCarregado = true;
+            mensagemPersistente = string.IsNullOrWhiteSpace(msgFinal) ? "Falha ao carregar estado da missão." : msgFinal;
             yield break;
         }
 

@@ -140,7 +140,8 @@ public class UfoSpawnManager : MonoBehaviour
 
             bool bloqueado =
                 lower.Contains("ártico") || lower.Contains("artico") || lower.Contains("arctic") ||
-                lower.Contains("oceano ártico") || lower.Contains("oceano artico");
+                lower.Contains("oceano ártico") || lower.Contains("oceano artico") ||
+                localizacoesBloqueadas.Contains(t.name);
 
             if (bloqueado)
                 continue;
@@ -183,6 +184,7 @@ public class UfoSpawnManager : MonoBehaviour
         // fallback: spawn global, ainda garantindo que NÃO está no Ártico/alta latitude proibida
         if (!okPos)
         {
+            chosenAnchor = null; // já não fica perto da anchor escolhida
             for (int i = 0; i < tentativasMax; i++)
             {
                 Vector3 candidato = UnityEngine.Random.onUnitSphere;

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Example;
 using QuavitorServer;
 using UnityEngine;
@@ -47,6 +50,20 @@ namespace Tests
         public static void Entrar(string email = "ana@quavitor.test", string password = "ana123")
         {
             Run("type InputEmail " + email, "type InputPassword " + password, "click BtnEntrar", "wait 0.5");
+        }
+
+        // The URL of a server on 127.0.0.1 that answers every request with 200 and an empty body.
+        public static string RespostaVazia()
+        {
+            var porta = new TcpListener(IPAddress.Loopback, 0);
+            porta.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)porta.LocalEndpoint).Port + "/";
+            porta.Stop();
+            var servidor = new HttpListener();
+            servidor.Prefixes.Add(url);
+            servidor.Start();
+            new Thread(() => { while (true) servidor.GetContext().Response.Close(); }) { IsBackground = true }.Start();
+            return url;
         }
     }
 }

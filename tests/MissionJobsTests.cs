@@ -38,11 +38,14 @@ namespace Tests
         static void Descolar() => Jogo.Run("wait 5.5");
 
         // Flies to the UFO as a player would, turning towards it (Mouse X) with the stick forward, until its question
-        // opens. True if the UFO appeared within 30 degrees of its location's anchor and the question is about it.
+        // opens. True if the UFO appeared within 30 degrees of its location's anchor and the question is about it;
+        // a UFO placed away from every anchor is told as "Aleatorio", never by an anchor's name.
         static bool VoarAtePergunta()
         {
             string local = Game.Find("GameManager").GetComponent<UfoSpawnManager>().LocalizacaoAtual;
-            bool junto = Vector3.Angle(Game.Find("UFO").transform.position, Game.Find("SpawnAnchors/" + local).transform.position) < 30f;
+            GameObject ancora = Game.Find("SpawnAnchors/" + local);
+            Assert.True(local == "Aleatorio" || Vector3.Angle(Game.Find("UFO").transform.position, ancora.transform.position) < 30f, local);
+            bool junto = local != "Aleatorio";
             Jogo.Run("axis Vertical 1");
             for (int i = 0; i < 150 && !Visivel("PopupPergunta/TogglesContainer/Opcao1"); i++)
                 Jogo.Run("axis Mouse X " + (ViragemParaUfo() / 11.1f).ToString(CultureInfo.InvariantCulture));
@@ -156,7 +159,7 @@ namespace Tests
             int certas = JogarAteResumo(q => q % 3 != 2, out int junto);   // 5 right, 3 wrong
 
             Assert.Equal(5, certas);
-            // the UFO appears by the location asked, unless that anchor is too near the ship (seen: 5 to 8 of 8; 0 or 1 at the antipode)
+            // the UFO appears by the location asked, unless that anchor is too near the ship ("Aleatorio"; seen: 5 to 8 of 8)
             Assert.True(junto >= 3, junto + " de 8");
             Assert.Equal("Missão Concluída", Texto("PopupPergunta/TxtTitulo"));
             Assert.Equal("Respostas: 5 certas e 3 erradas", Texto("TxtOpcao1"));
@@ -300,6 +303,11 @@ namespace Tests
             Assert.Equal("Resultado Pendente", Texto("PopupPergunta/TxtTitulo"));
             Assert.Equal("Respostas certas: " + certas, Texto("TxtOpcao1"));
             Assert.Equal("Validar", Texto("BtnValidar/Text"));
+            string finalizar = FinalizarMissaoApi.Instance.urlFinalizarMissao;   // an empty answer keeps it too
+            FinalizarMissaoApi.Instance.urlFinalizarMissao = Jogo.RespostaVazia();
+            Jogo.Run("click BtnValidar", "wait 0.5");
+            Assert.Equal("Não foi possível enviar o resultado. Será tentado novamente mais tarde.", Texto("TxtPergunta"));
+            FinalizarMissaoApi.Instance.urlFinalizarMissao = finalizar;
             Lembrar(sessao);
             Jogo.Run("click BtnValidar", "wait 0.5");
             Assert.Equal(certas, Assert.Single(Resultados(Treino)).numero_respostas_certas);

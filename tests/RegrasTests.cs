@@ -311,8 +311,10 @@ namespace Tests
         [InlineData("Arctic Ocean")]
         public void Ufo_NuncaNumaAncoraDoArtico(string nomeArtico)
         {
-            // the Arctic anchor sits at the ship's antipode (the best place), away from the pole filter
+            // the Arctic anchor sits at the ship's antipode (the best place), away from the pole filter; with the
+            // scene's minimum distance a place by the Pacific anchor is always far enough
             UfoSpawnManager m = CenaUfo(0, (nomeArtico, 0, 180), ("OceanoPacifico", 0, -150));
+            m.minDistSuperficie = 40f;
 
             for (int i = 0; i < 100; i++)
             {
@@ -325,8 +327,9 @@ namespace Tests
         [InlineData(0f)]
         public void Ufo_LongeDaNave(float naveLon)
         {
-            UfoSpawnManager m = CenaUfo(naveLon,
-                ("Africa", 5, 20), ("Europa", 40, 10), ("AmericaSul", -15, -60), ("OceanoPacifico", 0, -150), ("Oceania", -25, 135));
+            var ancoras = new (string nome, float lat, float lon)[]
+                { ("Africa", 5, 20), ("Europa", 40, 10), ("AmericaSul", -15, -60), ("OceanoPacifico", 0, -150), ("Oceania", -25, 135) };
+            UfoSpawnManager m = CenaUfo(naveLon, ancoras);
             Vector3 normalNave = m.nave.position.normalized;
             float minimo = Mathf.Min(m.minDistSuperficie, Mathf.PI * Raio * 0.95f);
 
@@ -337,6 +340,9 @@ namespace Tests
                 float aoLongo = Mathf.Acos(Mathf.Clamp(Vector3.Dot(normalNave, u.normalized), -1f, 1f)) * Raio;
                 Assert.True(aoLongo >= minimo - 0.01f, "UFO a " + aoLongo + " < " + minimo);
                 Assert.Equal(Raio + m.ufoAltura, u.magnitude, 2);
+                // the location told is the anchor the UFO is by, or "Aleatorio" when no place near it was far enough
+                Assert.True(m.LocalizacaoAtual == "Aleatorio" || ancoras.Any(a => a.nome == m.LocalizacaoAtual
+                    && Vector3.Angle(u, Ponto(a.lat, a.lon, Raio)) <= m.raioZonaGraus + 0.01f), m.LocalizacaoAtual);
             }
         }
 

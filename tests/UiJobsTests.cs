@@ -64,11 +64,12 @@ public class UiJobsTests
         Assert.Equal((1, "ana", 20, 1), (PlayerPrefs.GetInt("id_usuario"), PlayerPrefs.GetString("nickname"),
             PlayerPrefs.GetInt("numero_tokens"), PlayerPrefs.GetInt("sessao_ativa")));
 
-        // next start: remembered fields, and the kick message left for the LoginScene
+        // next start: the remembered email (the password is not kept), and the kick message left for the LoginScene
+        Assert.False(PlayerPrefs.HasKey("saved_password"));
         PlayerPrefs.SetString("login_pending_error_msg", "Foi desligado: sessão aberta noutro dispositivo.");
         Game.Start();
         Assert.Equal("input \"ana@quavitor.test\"", Mostra("InputEmail"));
-        Assert.Equal("input \"ana123\"", Mostra("InputPassword"));
+        Assert.Equal("input \"\"", Mostra("InputPassword"));
         Assert.Equal("\"Foi desligado: sessão aberta noutro dispositivo.\" cor #FF0000", Msg);
         PlayerPrefs.SetString("login_success_msg", "Password alterada.");
         Game.Start();
@@ -87,7 +88,7 @@ public class UiJobsTests
         lock (S.Lock) Assert.False(S.Logins[0].terminada);   // local only
 
         // a training run ends (no points left); the backend refuses the result; "Voltar" logs out on the server
-        R("click BtnEntrar", "wait 0.5", "click BtnJogar", "wait 1.5", "click BtnAcao#3", "click BtnConfirmar", "wait 190");
+        R("type InputPassword ana123", "click BtnEntrar", "wait 0.5", "click BtnJogar", "wait 1.5", "click BtnAcao#3", "click BtnConfirmar", "wait 190");
         Assert.Equal("\"Missão Incompleta\"", Mostra("PopupPergunta/TxtTitulo"));
         lock (S.Lock) S.Sessoes.Single().estado = "cancelada";
         R("click BtnValidar", "wait 0.5");
@@ -191,6 +192,12 @@ public class UiJobsTests
         lock (S.Lock) S.Premios[0].nome_premio = "Mudado no servidor";
         R("click BtnVoltar", "wait 0.5");
         Assert.Equal("\"1 - Auscultadores Bluetooth\" cor #FFD300", Todas("TxtNomePremio")[0]);
+
+        // the missions' state cannot be read: each card says so and offers no action on a guessed state
+        MissaoEstadoApi.Instance.urlGetEstadoMissao = Jogo.RespostaVazia();
+        R("click BtnVoltar", "click BtnJogar", "wait 1.5");
+        Assert.All(Todas("Card(Clone)/TxtMensagem"), m => Assert.Equal("\"Resposta inválida.\" cor #FF0000", m));
+        Assert.Equal(new[] { "[botão inativo]", "[botão inativo]", "[botão inativo]" }, Todas("Card(Clone)/BtnAcao"));
     }
 
     [Fact]
@@ -235,13 +242,20 @@ public class UiJobsTests
         Assert.Equal("\"Não se inscreveu a tempo.\" cor #FF0000", Todas("Card(Clone)/TxtMensagem")[1]);
         lock (S.Lock) Assert.Equal(3, S.Sessoes.Count);
 
+        // iniciar_missao.php answers with an empty body: the card says so and can be tried again
+        string iniciar = IniciarMissaoApi.Instance.urlIniciarMissao;
+        IniciarMissaoApi.Instance.urlIniciarMissao = Jogo.RespostaVazia();
+        R("click BtnAcao#3", "click BtnConfirmar", "wait 0.5");
+        Assert.Equal("\"Resposta vazia.\" cor #FF0000", Todas("Card(Clone)/TxtMensagem")[2]);
+        IniciarMissaoApi.Instance.urlIniciarMissao = iniciar;
+
         R("click BtnAcao#3", "click BtnConfirmar", "wait 0.5");
         Assert.Equal("SampleScene", Cena);
         Assert.Equal((3, "Treino Diário"), (PlayerPrefs.GetInt("premio_atual_id"), PlayerPrefs.GetString("premio_atual_nome")));
 
         // the app restarts with that session still open: the next start cancels it first
         Game.Start();
-        R("click BtnEntrar", "wait 0.5", "click BtnJogar", "wait 1.5", "click BtnAcao#3", "click BtnConfirmar", "wait 0.5");
+        R("type InputPassword eva123", "click BtnEntrar", "wait 0.5", "click BtnJogar", "wait 1.5", "click BtnAcao#3", "click BtnConfirmar", "wait 0.5");
         Assert.Equal("SampleScene", Cena);
         lock (S.Lock)
         {
