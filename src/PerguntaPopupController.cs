@@ -254,7 +254,7 @@ public class PerguntaPopupController : MonoBehaviour
 
         if (perguntaAtual == null)
         {
-            respostaCerta = "1";
+            respostaCerta = "";
 
             if (txtPergunta != null)
                 txtPergunta.text = "Sem perguntas para: " + localizacao;

@@ -32,6 +32,7 @@ public static class PerguntasCache
             var lista = grupo
                 .Where(p => p != null)
                 .OrderBy(_ => Random.value)
+                .Take(porLocal)
                 .ToList();
 
             perguntasPorLocal[locKey] = lista;

@@ -74,7 +74,7 @@ public class ResultadosScene2Manager : MonoBehaviour
             highlightUserId = PlayerPrefs.GetInt("resultado_highlight_user_id", -1);
         }
 
-        if (premioId <= 0)
+        if (ResultadosContext.SelectedPremioId <= 0)
         {
             provisorio = PlayerPrefs.GetInt("resultado_is_provisorio", 0) == 1;
         }
