@@ -52,9 +52,13 @@ namespace Tests
             Run("type InputEmail " + email, "type InputPassword " + password, "click BtnEntrar", "wait 0.5");
         }
 
-        // The URL of a server on 127.0.0.1 that answers every request with 200 and an empty body.
+        static string respostaVazia;
+
+        // The URL of a server on 127.0.0.1 that answers every request with 200 and an empty body (one for the whole run).
         public static string RespostaVazia()
         {
+            if (respostaVazia != null)
+                return respostaVazia;
             var porta = new TcpListener(IPAddress.Loopback, 0);
             porta.Start();
             string url = "http://127.0.0.1:" + ((IPEndPoint)porta.LocalEndpoint).Port + "/";
@@ -63,7 +67,7 @@ namespace Tests
             servidor.Prefixes.Add(url);
             servidor.Start();
             new Thread(() => { while (true) servidor.GetContext().Response.Close(); }) { IsBackground = true }.Start();
-            return url;
+            return respostaVazia = url;
         }
     }
 }
