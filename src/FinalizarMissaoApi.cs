@@ -75,7 +75,7 @@ public class FinalizarMissaoApi : MonoBehaviour
         form.AddField("numero_pontos_total", pontosTotais);
         form.AddField("tempo_total", tempoTotal.ToString("0.00", CultureInfo.InvariantCulture));
 
-        // ✅ Envia as 8 perguntas e respostas efetivamente dadas (nesta run)
+        // Envia as 8 perguntas e respostas efetivamente dadas (nesta run)
         for (int i = 0; i < 8; i++)
         {
             int slot = i + 1;
@@ -132,7 +132,7 @@ public class FinalizarMissaoApi : MonoBehaviour
 
             if (!resp.ok)
             {
-                // ✅ Sessão expirada/inválida -> enviar para "Entrar"
+                // Sessão expirada/inválida -> enviar para "Entrar"
                 if (AuthSessionGuard.IsAuthError(resp.msg))
                 {
                     AuthSessionGuard.ForceLogoutToLogin("A sua sessão expirou. Faça login novamente.");

@@ -35,7 +35,7 @@ public class HudTimerAndPoints : MonoBehaviour
     private bool jaDisparouFim;
     private bool tempoPausado;
 
-    // ✅ Estado final congelado (para manter valores após terminar)
+    // Estado final congelado (para manter valores após terminar)
     private int pontosFinalFixado = 0;
     private float tempoFinalFixado = 0f;
 
@@ -69,7 +69,7 @@ public class HudTimerAndPoints : MonoBehaviour
         pontosAtuais = pontosIniciais;
         pontosMaxAtingidos = pontosIniciais;
 
-        // ✅ Sem mínimo ao fim base: aumenta/diminui dinamicamente com os bónus
+        // Sem mínimo ao fim base: aumenta/diminui dinamicamente com os bónus
         taxaDecrescimoPorSegundo =
             duracaoBaseSegundos <= 0.01f ? 0f : (pontosIniciais / duracaoBaseSegundos);
 
@@ -78,7 +78,7 @@ public class HudTimerAndPoints : MonoBehaviour
 
     private void Update()
     {
-        // ✅ Se já terminou, manter UI congelada
+        // Se já terminou, manter UI congelada
         if (terminou)
         {
             AtualizarUIFixado();
@@ -115,7 +115,7 @@ public class HudTimerAndPoints : MonoBehaviour
     {
         if (!missaoAtiva || terminou) return;
 
-        // ⛔ Se já está a zero (ou menos), não ganha mais nada
+        // Se já está a zero (ou menos), não ganha mais nada
         if (pontosAtuais <= 0f) return;
 
         pontosAtuais += pontosPorRespostaCerta;
@@ -135,7 +135,7 @@ public class HudTimerAndPoints : MonoBehaviour
     {
         if (!missaoAtiva || terminou) return;
 
-        // ⛔ Se já está a zero (ou menos), não desconta mais nada
+        // Se já está a zero (ou menos), não desconta mais nada
         if (pontosAtuais <= 0f) return;
 
         pontosAtuais -= pontosPorRespostaErrada;
@@ -144,14 +144,14 @@ public class HudTimerAndPoints : MonoBehaviour
         // Não mexer na taxa: o tempo total "encolhe" porque demoraste menos a chegar aos 0
         AtualizarUI();
 
-        // ⛔ Regra: ao chegar a 0 por erros → acabar
+        // Regra: ao chegar a 0 por erros → acabar
         if (pontosAtuais <= 0f)
         {
             TerminarPorTempoEsgotado();
         }
     }
 
-    // ✅ Pausar a missão (pontos e tempo não contam mais)
+    // Pausar a missão (pontos e tempo não contam mais)
     public void PararTempoMissao()
     {
         tempoPausado = true;
@@ -163,24 +163,24 @@ public class HudTimerAndPoints : MonoBehaviour
         if (jaDisparouFim) return;
         jaDisparouFim = true;
 
-        // ✅ Congela o estado final NO TERMO
+        // Congela o estado final NO TERMO
         // - Pontos finais devem ser 0 (por erro ou por tempo)
         // - Tempo final é o tempo real em que a run terminou (clamp para não passar do "tempo total dinâmico")
         pontosAtuais = 0f;
         pontosFinalFixado = 0;
         tempoFinalFixado = Mathf.Min(tempoDecorrido, TempoTotalDinamico());
 
-        // 👉 Marcamos a missão como terminada NA HUD
+        // Marcamos a missão como terminada NA HUD
         terminou = true;
         missaoAtiva = false;
 
-        // ✅ garantir pausa no fim
+        // garantir pausa no fim
         tempoPausado = true;
 
-        // ✅ garantir HUD a zero e estático a partir de agora
+        // garantir HUD a zero e estático a partir de agora
         AtualizarUIFixado();
 
-        // 🔹 Avisar o PerguntaPopupController para finalizar
+        // Avisar o PerguntaPopupController para finalizar
         if (popupController == null)
         {
             popupController = FindFirstObjectByType<PerguntaPopupController>();
@@ -197,7 +197,7 @@ public class HudTimerAndPoints : MonoBehaviour
     }
 
     /// <summary>
-    /// ✅ Aplica penalização por saída da missão.
+    /// Aplica penalização por saída da missão.
     /// Os segundos fora contam como tempo decorrido e descontam
     /// pontos_perdidos = taxaPorSegundo * segundosFora.
     /// </summary>
@@ -227,7 +227,7 @@ public class HudTimerAndPoints : MonoBehaviour
     }
 
     /// <summary>
-    /// ✅ Fixa o estado final (pontos/tempo) e termina a missão.
+    /// Fixa o estado final (pontos/tempo) e termina a missão.
     /// Se já terminou, não mexe em nada.
     /// </summary>
     public void TerminarMissaoFixarResultado()
@@ -240,7 +240,7 @@ public class HudTimerAndPoints : MonoBehaviour
         terminou = true;
         missaoAtiva = false;
 
-        // ✅ Congelar o timer
+        // Congelar o timer
         tempoPausado = true;
 
         AtualizarUIFixado();
@@ -323,7 +323,7 @@ public class HudTimerAndPoints : MonoBehaviour
         {
             int certas = MissionRun.RespostasCertas;
 
-            // ✅ erradas = perguntas já respondidas (marcadas) - certas
+            // erradas = perguntas já respondidas (marcadas) - certas
             int erradas = MissionAnswerLog.GetErradas(certas);
 
             txtRespostasCertas.text = certas.ToString() + " : Respostas : " + erradas.ToString();
@@ -333,11 +333,11 @@ public class HudTimerAndPoints : MonoBehaviour
     // ----- Atualiza UI congelada (estado final) -----
     private void AtualizarUIFixado()
     {
-        // ✅ Pontos finais fixados
+        // Pontos finais fixados
         if (txtPontos != null)
             txtPontos.text = "Pontos: " + pontosFinalFixado.ToString();
 
-        // ✅ Tempo total fixado
+        // Tempo total fixado
         if (txtTempoTotal != null)
             txtTempoTotal.text = "Tempo Total: " + FormatarTempoBonito(tempoFinalFixado);
 
@@ -348,7 +348,7 @@ public class HudTimerAndPoints : MonoBehaviour
             sliderPontos.value = Mathf.Clamp01(progresso);
         }
 
-        // ✅ Respostas certas fixadas + erradas consistentes
+        // Respostas certas fixadas + erradas consistentes
         if (txtRespostasCertas != null)
         {
             int certas = MissionRun.RespostasCertas;
@@ -357,7 +357,7 @@ public class HudTimerAndPoints : MonoBehaviour
         }
     }
 
-    // ✅ Usado pelo ResultadoController
+    // Usado pelo PerguntaPopupController e pelo MissionPauseGuard
     public int GetPontosFinais()
     {
         if (!terminou)

@@ -142,7 +142,7 @@ public class IniciarMissaoApi : MonoBehaviour
 
             if (!resp.ok)
             {
-                // ✅ Sessão expirada/inválida -> enviar para "Entrar"
+                // Sessão expirada/inválida -> enviar para "Entrar"
                 if (AuthSessionGuard.IsAuthError(resp.msg))
                 {
                     AuthSessionGuard.ForceLogoutToLogin("A sua sessão expirou. Faça login novamente.");

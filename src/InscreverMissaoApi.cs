@@ -85,7 +85,7 @@ public class InscreverMissaoApi : MonoBehaviour
                     yield break;
                 }
 
-                // ✅ Sessão expirada/inválida -> enviar para "Entrar"
+                // Sessão expirada/inválida -> enviar para "Entrar"
                 if (AuthSessionGuard.IsAuthError(resp.msg))
                 {
                     AuthSessionGuard.ForceLogoutToLogin("A sua sessão expirou. Faça login novamente.");

@@ -77,7 +77,7 @@ public class MissaoEstadoApi : MonoBehaviour
 
             if (!resp.ok)
             {
-                // ✅ Sessão expirada/inválida -> enviar para "Entrar"
+                // Sessão expirada/inválida -> enviar para "Entrar"
                 if (AuthSessionGuard.IsAuthError(resp.msg))
                 {
                     AuthSessionGuard.ForceLogoutToLogin("A sua sessão expirou. Faça login novamente.");

@@ -51,7 +51,7 @@ public static class MissionAnswerLog
     }
 
     /// <summary>
-    /// Versão "consistente": erradas = respondidas - certas.
+    /// Erradas = respondidas - certas.
     /// Se certas > respondidas (desalinhado), devolve 0.
     /// </summary>
     public static int GetErradas(int certas)
@@ -60,7 +60,7 @@ public static class MissionAnswerLog
 
         for (int i = 0; i < 8; i++)
         {
-            // ✅ Se tem texto, foi RESPONDIDA (certa, errada ou timeout)
+            // Se tem texto, foi RESPONDIDA (certa, errada ou timeout)
             if (!string.IsNullOrWhiteSpace(RespostasDadas[i]))
                 respondidas++;
         }

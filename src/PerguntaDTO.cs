@@ -9,5 +9,5 @@ public class PerguntaDTO
     public string hipotese1;    // Ex.: correto
     public string hipotese2;    // Ex.: ...
     public string hipotese3;    // Ex.: ...
-    public string resposta_certa; // hipotese1 | hipotese2 | hipotese3
+    public string resposta_certa; // "1" | "2" | "3"
 }

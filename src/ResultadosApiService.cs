@@ -121,7 +121,7 @@ public class ResultadosApiService : MonoBehaviour
 
             if (!lerOk(resp))
             {
-                // ✅ Sessão expirada/inválida -> enviar para "Entrar"
+                // Sessão expirada/inválida -> enviar para "Entrar"
                 if (AuthSessionGuard.IsAuthError(msg))
                 {
                     AuthSessionGuard.ForceLogoutToLogin("A sua sessão expirou. Faça login novamente.");

@@ -41,7 +41,7 @@ public static class ResultadosServiceMock
             .ToList();
     }
 
-    // Resultados de um prémio ordenados pelo teu critério (1º acertos, 2º pontos, 3º tempo)
+    // Resultados de um prémio ordenados pelo critério do ranking (1º acertos, 2º pontos, 3º tempo)
     public static List<ResultadoLinha> GetResultadosPorPremioOrdenados(int idPremio)
     {
         return resultados

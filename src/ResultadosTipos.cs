@@ -12,7 +12,7 @@ public class ResultadoPremiosListaResponse
 [Serializable]
 public class ResultadoPremioListaItem : PremioDTO
 {
-    // Campos próprios de resultados continuam aqui.
+    // Campos próprios de resultados.
     public ResultadoLinhaApi[] vencedores;
 }
 

@@ -83,7 +83,7 @@ public class SampleSceneBootstrap : MonoBehaviour
 
     /// <summary>
     /// Tenta resetar a missão de várias formas possíveis
-    /// para não rebentar com a tua classe atual.
+    /// conforme o que MissionRun tiver.
     /// </summary>
     private void TryResetMissionRun(int total)
     {
@@ -145,6 +145,6 @@ public class SampleSceneBootstrap : MonoBehaviour
         }
 
         // Caso C: não existe em lado nenhum
-        Debug.LogWarning("[SampleSceneBootstrap] Não encontrei MissionRun.ResetRun. Diz-me o teu MissionRun.cs e eu adapto.");
+        Debug.LogWarning("[SampleSceneBootstrap] Não encontrei MissionRun.ResetRun.");
     }
 }

@@ -6,7 +6,7 @@ public class UfoProximityTrigger : MonoBehaviour
     public Transform ufo;
 
     [Header("Refs")]
-    public MonoBehaviour naveController; // arrasta aqui o script de voo (ShipLocal ou NaveSphereController)
+    public MonoBehaviour naveController; // arrasta aqui o script de voo (NaveController ou NaveSphereController)
     public MouseCapture mouseCapture;    // arrasta aqui o teu MouseCapture na nave
     public UfoSpawnManager spawnManager;
     public PerguntaPopupController popupController;

@@ -38,12 +38,12 @@ public class UfoSpawnManager : MonoBehaviour
 
     public string LocalizacaoAtual = "";
 
-    // NOVO: avisa o Unity Manager (ou quem estiver a escutar) que mudou local
+    // avisa o Unity Manager (ou quem estiver a escutar) que mudou local
     public Action<string> OnLocalizacaoMudou;
 
     private List<Transform> anchors = new List<Transform>();
 
-    // NOVO: acesso ao UFO atual para o Manager mover junto
+    // acesso ao UFO atual para o Manager mover junto
     public Transform CurrentUfo => ufo;
 
     void Awake()
