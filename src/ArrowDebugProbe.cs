@@ -26,9 +26,9 @@ public class ArrowDebugProbe : MonoBehaviour
         var cam = Camera.main;
         if (cam != null)
         {
-            int lay = gameObject.layer;
-            bool includesLayer = (cam.cullingMask & (1 << lay)) != 0;
-            Debug.Log($"MainCamera='{cam.name}' CullingMask inclui layer '{LayerMask.LayerToName(lay)}'? {includesLayer}");
+            int layer = gameObject.layer;
+            bool includesLayer = (cam.cullingMask & (1 << layer)) != 0;
+            Debug.Log($"MainCamera='{cam.name}' CullingMask inclui layer '{LayerMask.LayerToName(layer)}'? {includesLayer}");
         }
         else
         {

@@ -272,16 +272,16 @@ public class LoginManager : MonoBehaviour
             yield break;
         }
 
-        bool wasProv = MissaoPendenteAindaEhProvisoria(data);
+        bool isProvisorio = MissaoPendenteAindaEhProvisoria(data);
 
         // preparar contexto para a ResultadosScene2 do resultado depois de ter retirado da API
         ResultadosContext.SelectedPremioId = data.idPremio;
         ResultadosContext.HighlightUserId = data.idUsuario;
-        ResultadosContext.IsProvisorio = wasProv;
+        ResultadosContext.IsProvisorio = isProvisorio;
 
         PlayerPrefs.SetInt("resultado_selected_premio_id", data.idPremio);
         PlayerPrefs.SetInt("resultado_highlight_user_id", data.idUsuario);
-        PlayerPrefs.SetInt("resultado_is_provisorio", wasProv ? 1 : 0);
+        PlayerPrefs.SetInt("resultado_is_provisorio", isProvisorio ? 1 : 0);
         PlayerPrefs.Save();
 
         // limpar só depois de sucesso total

@@ -45,7 +45,7 @@ public class NaveSphereController : MonoBehaviour
     Rigidbody rb;
     Quaternion orientacaoAtual;
 
-    float mouseXAcumulado;
+    float giroAcumulado;
 
     int zonasTempestadeAtivas = 0;
 
@@ -90,30 +90,30 @@ public class NaveSphereController : MonoBehaviour
     {
         bool noEditor = Application.isEditor;
         bool mobileReal = Application.isMobilePlatform && !noEditor;
-        float usarYawEras = 0f;
+        float inputGiro = 0f;
 
         if (mobileReal)
         {
             // Priorizar joystick direito
             if (joystickDireito != null && joystickDireito.Horizontal != 0f)
             {
-                usarYawEras = joystickDireito.Horizontal * mobileYawMultiplier;
+                inputGiro = joystickDireito.Horizontal * mobileYawMultiplier;
             }
             else if (usarInputMobile)
             {
-                usarYawEras = mobileYaw * mobileYawMultiplier;
+                inputGiro = mobileYaw * mobileYawMultiplier;
             }
 
             if (inverterGiro)
-                usarYawEras = -usarYawEras;
+                inputGiro = -inputGiro;
         }
         else
         {
-            usarYawEras = Input.GetAxis("Mouse X");
+            inputGiro = Input.GetAxis("Mouse X");
         }
 
-        usarYawEras = Mathf.Clamp(usarYawEras, -8f, 8f);
-        mouseXAcumulado += usarYawEras;
+        inputGiro = Mathf.Clamp(inputGiro, -8f, 8f);
+        giroAcumulado += inputGiro;
 
         // Atualização dos inputs mobile pelos joysticks
         if (joystickEsquerdo != null)
@@ -143,15 +143,15 @@ public class NaveSphereController : MonoBehaviour
         float raio = GetRaioPlaneta();
         Vector3 up = (rb.position - centro).normalized;
 
-        if (Mathf.Abs(mouseXAcumulado) > 0.0001f)
+        if (Mathf.Abs(giroAcumulado) > 0.0001f)
         {
             Quaternion giro = Quaternion.AngleAxis(
-                mouseXAcumulado * rotacaoVelocidade * Time.fixedDeltaTime,
+                giroAcumulado * rotacaoVelocidade * Time.fixedDeltaTime,
                 up
             );
 
             orientacaoAtual = giro * orientacaoAtual;
-            mouseXAcumulado = 0f;
+            giroAcumulado = 0f;
         }
 
         float inputFrente = 0f;

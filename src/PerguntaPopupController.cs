@@ -425,12 +425,12 @@ public class PerguntaPopupController : MonoBehaviour
             return;
         }
 
-        int atual = Time.frameCount;
-        if (atual == lastValidateFrame)
+        int frameAtual = Time.frameCount;
+        if (frameAtual == lastValidateFrame)
         {
             return;
         }
-        lastValidateFrame = atual;
+        lastValidateFrame = frameAtual;
 
         if (mostrandoFim)
         {
@@ -897,10 +897,10 @@ public class PerguntaPopupController : MonoBehaviour
                     bool isProvisorio = false;
                     string dataTermino = PlayerPrefs.GetString("premio_atual_data_termino", "");
 
-                    System.DateTime dtt;
-                    if (!string.IsNullOrWhiteSpace(dataTermino) && System.DateTime.TryParse(dataTermino, out dtt))
+                    System.DateTime dtTermino;
+                    if (!string.IsNullOrWhiteSpace(dataTermino) && System.DateTime.TryParse(dataTermino, out dtTermino))
                     {
-                        isProvisorio = System.DateTime.Now < dtt;
+                        isProvisorio = System.DateTime.Now < dtTermino;
                     }
 
                     ResultadosContext.SelectedPremioId = idPremio;
@@ -1023,21 +1023,21 @@ public class PerguntaPopupController : MonoBehaviour
         }
     }
 
-    private void SetTogglesInteractable(bool ativo)
+    private void SetTogglesInteractable(bool interativo)
     {
         if (toggleA != null)
         {
-            toggleA.interactable = ativo;
+            toggleA.interactable = interativo;
         }
 
         if (toggleB != null)
         {
-            toggleB.interactable = ativo;
+            toggleB.interactable = interativo;
         }
 
         if (toggleC != null)
         {
-            toggleC.interactable = ativo;
+            toggleC.interactable = interativo;
         }
     }
 

@@ -13,7 +13,7 @@ public static class PerguntasCache
     private static Dictionary<int, PerguntaDTO> porId
         = new Dictionary<int, PerguntaDTO>();
 
-    public static void Carregar5PorLocalizacao(List<PerguntaDTO> perguntas, int porLocal = 5)
+    public static void CarregarPorLocalizacao(List<PerguntaDTO> perguntas, int porLocal = 5)
     {
         perguntasPorLocal.Clear();
         usadosPorLocal.Clear();

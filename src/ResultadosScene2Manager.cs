@@ -867,21 +867,21 @@ public class ResultadosScene2Manager : MonoBehaviour
             totalCentisegundos = 0;
         }
 
-        int mm = totalCentisegundos / 360000;
-        int resto1 = totalCentisegundos % 360000;
+        int horas = totalCentisegundos / 360000;
+        int resto = totalCentisegundos % 360000;
 
-        int ss = resto1 / 6000;
-        int resto2 = resto1 % 6000;
+        int minutos = resto / 6000;
+        int restoMin = resto % 6000;
 
-        int cc = resto2 / 100;
-        int ccc = resto2 % 100;
+        int segundos = restoMin / 100;
+        int centesimos = restoMin % 100;
 
-        if (mm > 0)
+        if (horas > 0)
         {
-            return mm.ToString("00") + ":" + ss.ToString("00") + ":" + cc.ToString("00") + "." + ccc.ToString("00");
+            return horas.ToString("00") + ":" + minutos.ToString("00") + ":" + segundos.ToString("00") + "." + centesimos.ToString("00");
         }
 
-        return ss.ToString("00") + ":" + cc.ToString("00") + "." + ccc.ToString("00");
+        return minutos.ToString("00") + ":" + segundos.ToString("00") + "." + centesimos.ToString("00");
     }
 
     private IEnumerator AncorarNoMeuUser()

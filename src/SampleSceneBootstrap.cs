@@ -72,7 +72,7 @@ public class SampleSceneBootstrap : MonoBehaviour
         }
 
         // 4) carrega a cache usada pelas localizações
-        PerguntasCache.Carregar5PorLocalizacao(perguntasRecebidas, perguntasPorLocalizacao);
+        PerguntasCache.CarregarPorLocalizacao(perguntasRecebidas, perguntasPorLocalizacao);
 
         // 5) indexa por ID para o popup conseguir mostrar por id_pergunta
         PerguntasCache.IndexarPorId(perguntasRecebidas);

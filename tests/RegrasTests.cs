@@ -251,7 +251,7 @@ namespace Tests
         [Fact]
         public void Cache_NaoRepeteAteEsgotarALocalizacao()
         {
-            PerguntasCache.Carregar5PorLocalizacao(Perguntas("Europa", 3, 1).Concat(Perguntas("Asia", 3, 10)).ToList());
+            PerguntasCache.CarregarPorLocalizacao(Perguntas("Europa", 3, 1).Concat(Perguntas("Asia", 3, 10)).ToList());
 
             for (int volta = 0; volta < 5; volta++)
             {
@@ -265,7 +265,7 @@ namespace Tests
         [InlineData("")]
         public void Cache_LocalizacaoDesconhecidaUsaQualquerPergunta(string local)
         {
-            PerguntasCache.Carregar5PorLocalizacao(Perguntas("Europa", 2, 1).Concat(Perguntas("Asia", 2, 10)).ToList());
+            PerguntasCache.CarregarPorLocalizacao(Perguntas("Europa", 2, 1).Concat(Perguntas("Asia", 2, 10)).ToList());
 
             var ids = Enumerable.Range(0, 60).Select(_ => PerguntasCache.SorteiaNaoRepetida(local).id_pergunta).ToHashSet();
             Assert.Equal(new[] { 1, 2, 10, 11 }, ids.OrderBy(x => x));
