@@ -203,8 +203,7 @@ public class MiniRadarWorldMap : MonoBehaviour
     private float WrapHorizontal(float x, float width)
     {
         float half = width * 0.5f;
-        x = Mathf.Repeat(x + half, width) - half;
-        return x;
+        return Mathf.Repeat(x + half, width) - half;
     }
 
     /// <summary>

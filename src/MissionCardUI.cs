@@ -404,7 +404,7 @@ public class MissionCardUI : MonoBehaviour
 
     private Sprite[] ObterSpritesValidos()
     {
-        System.Collections.Generic.List<Sprite> lista = new System.Collections.Generic.List<Sprite>();
+        List<Sprite> lista = new List<Sprite>();
 
         for (int i = 0; i < spritesPremio.Length; i++)
         {

@@ -352,8 +352,7 @@ public class PerguntaPopupController : MonoBehaviour
             yield break;
         }
 
-        int i;
-        for (i = 0; i < 8; i++)
+        for (int i = 0; i < 8; i++)
         {
             MissionAnswerLog.PerguntaIds[i] = data.perguntaIds[i];
             MissionAnswerLog.RespostasDadas[i] = data.respostasDadas[i];
@@ -788,8 +787,7 @@ public class PerguntaPopupController : MonoBehaviour
         data.respostasCertas = MissionRun.RespostasCertas;
         data.ultimoTimestampUtc = System.DateTime.UtcNow.ToString("o");
 
-        int i;
-        for (i = 0; i < 8; i++)
+        for (int i = 0; i < 8; i++)
         {
             data.perguntaIds[i] = MissionAnswerLog.PerguntaIds[i];
             data.respostasDadas[i] = MissionAnswerLog.RespostasDadas[i];
@@ -824,8 +822,7 @@ public class PerguntaPopupController : MonoBehaviour
         Debug.Log("IrParaResultados -> tempo: " + tempoTotal);
         Debug.Log("IrParaResultados -> tokenSessao: [REDACTED]");
 
-        int i;
-        for (i = 0; i < 8; i++)
+        for (int i = 0; i < 8; i++)
         {
             Debug.Log(
                 "Log Pergunta " + (i + 1) +

@@ -270,7 +270,7 @@ public class ResultadosScene2Manager : MonoBehaviour
             return;
         }
 
-        totalPaginas = Mathf.CeilToInt((float)resposta.ranking.Length / (float)itensPorPagina);
+        totalPaginas = Mathf.CeilToInt((float)resposta.ranking.Length / itensPorPagina);
         paginaAtual = Mathf.Clamp(CalcularPaginaDaMelhorPontuacaoDoMeuUser(), 0, Mathf.Max(0, totalPaginas - 1));
 
         RenderizarPaginaAtual();
@@ -425,7 +425,7 @@ public class ResultadosScene2Manager : MonoBehaviour
             resposta.inscritos != null &&
             resposta.inscritos.Length > 0)
         {
-            return Mathf.CeilToInt((float)resposta.inscritos.Length / (float)itensPorPagina);
+            return Mathf.CeilToInt((float)resposta.inscritos.Length / itensPorPagina);
         }
 
         return 1;

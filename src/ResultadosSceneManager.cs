@@ -144,7 +144,7 @@ public class ResultadosSceneManager : MonoBehaviour
 
         respostaCache = resposta;
         paginaAtual = 0;
-        totalPaginas = Mathf.CeilToInt((float)resposta.premios.Length / (float)itensPorPagina);
+        totalPaginas = Mathf.CeilToInt((float)resposta.premios.Length / itensPorPagina);
 
         if (txtInfo != null)
             txtInfo.text = "Selecione uma missão para ver os detalhes.";
